@@ -1,0 +1,23 @@
+namespace AbScript
+{
+	/// <summary>
+	/// Registers its commands with the host when constructed, so the instance itself need not be
+	/// kept.
+	/// </summary>
+	public class Commands
+	{
+		public Commands(Welvavio.Globals glob)
+		{
+			glob.AddCommand("Welvavio.Script.Test", new Welvavio.Commands.CadFunction(Test));
+		}
+
+		public void Test(Welvavio.Commands.CommandContext c)
+		{
+			QuickScript qs = new QuickScript(c.Drawing);
+
+			qs.ShowDialog(c.Drawing.GetTopWindow());
+		}
+
+
+	}
+}

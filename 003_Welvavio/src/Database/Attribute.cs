@@ -1,0 +1,277 @@
+using VecLib;
+using Microsoft.VisualC;
+using System;
+using System.Drawing.Imaging;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+namespace Welvavio.Database
+{
+	/// <summary>
+	/// Tag for which overlapping field of Attribute holds the value.
+	/// </summary>
+	public enum FieldType
+	{
+		Guid = 7,
+		Date = 6,
+		Double = 4,
+		Int64 = 3,
+		Int32 = 2,
+		String = 5,
+		Time = 8,
+		Null = 0,
+		Bool = 1,
+	}
+	
+	[StructLayout(LayoutKind.Explicit, Pack = 8)]
+	[MiscellaneousBits(1)]
+	public partial struct Attribute
+	{
+		[FieldOffset(0)]
+		public FieldType Type;
+		
+		[FieldOffset(0x00000004)]
+		public int vInt32;
+		
+		/// <summary>
+		/// Overlaps the upper 4 bytes of the 8-byte values so GetHashCode can fold them.
+		/// </summary>
+		[FieldOffset(8)]
+		public int vInt32High;
+		
+		[FieldOffset(0x00000004)]
+		public long vInt64;
+		
+		[FieldOffset(0x00000004)]
+		public double vDouble;
+		
+		[FieldOffset(0x00000004)]
+		public bool vBool;
+		
+		[FieldOffset(0x00000004)]
+		public Guid vGuid;
+		
+		[FieldOffset(0x00000014)]
+		public string vString;
+		
+		/// <summary>
+		/// : this() zeroes all fields first, so the upper bytes are 0 and vString is null.
+		/// </summary>
+		public Attribute(int v)
+			: this()
+		{
+			Type = FieldType.Int32;
+			vInt32 = v;
+		}
+		
+		/// <summary>
+		/// Boxes the value by its tag; an unknown tag returns null just as Null does.
+		/// </summary>
+		public object NaturalType()
+		{
+			switch (Type)
+			{
+				case FieldType.Null:
+				{
+					return null;
+				}
+				case FieldType.Bool:
+				{
+					return vBool;
+				}
+				case FieldType.Int32:
+				{
+					return vInt32;
+				}
+				case FieldType.Int64:
+				{
+					return vInt64;
+				}
+				case FieldType.Double:
+				{
+					return vDouble;
+				}
+				case FieldType.String:
+				{
+					return vString;
+				}
+				case FieldType.Date:
+				{
+					DateTime ret;
+					ret = ConvertDate();
+					return ret;
+				}
+				case FieldType.Guid:
+				{
+					return vGuid;
+				}
+				case FieldType.Time:
+				{
+					DateTime ret2;
+					ret2 = ConvertDate();
+					return ret2;
+				}
+			}
+			return null;
+		}
+		
+		/// <summary>
+		/// Returns 1 or 0, not bool. Unequal tags never match.
+		/// </summary>
+		public static int operator ==(Attribute a, Attribute b)
+		{
+			if (a.Type != b.Type)
+			{
+				return 0;
+			}
+			switch (a.Type)
+			{
+				case FieldType.Null:
+				{
+					return 1;
+				}
+				case FieldType.Bool:
+				{
+					return a.vBool == b.vBool ? 1 : 0;
+				}
+				case FieldType.Int32:
+				{
+					// Date and Time compare their raw 64-bit bits, not converted dates.
+					return a.vInt32 == b.vInt32 ? 1 : 0;
+				}
+				case FieldType.Int64:
+				{
+					int ret3;
+					ret3 = a.vInt64 == b.vInt64 ? 1 : 0;
+					return ret3;
+				}
+				case FieldType.Double:
+				{
+					int ret5;
+					// Follows IEEE rules, so NaN never equals NaN while its hash still matches.
+					ret5 = a.vDouble == b.vDouble ? 1 : 0;
+					return ret5;
+				}
+				case FieldType.String:
+				{
+					return string.Equals(a.vString, b.vString) ? 1 : 0;
+				}
+				case FieldType.Date:
+				{
+					int ret6;
+					ret6 = a.vInt64 == b.vInt64 ? 1 : 0;
+					return ret6;
+				}
+				case FieldType.Guid:
+				{
+					return a.vGuid == b.vGuid ? 1 : 0;
+				}
+				case FieldType.Time:
+				{
+					int ret8;
+					ret8 = a.vInt64 == b.vInt64 ? 1 : 0;
+					return ret8;
+				}
+			}
+			return 0;
+		}
+		
+		public static int operator !=(Attribute a, Attribute b)
+		{
+			Attribute other = b;
+			// Inverts ==, so 1 becomes 0 and 0 becomes 1.
+			return (a == other) == 0 ? 1 : 0;
+		}
+		
+		/// <summary>
+		/// Conversions read their field without checking Type, so the wrong tag gives reinterpreted
+		/// bytes.
+		/// </summary>
+		public static implicit operator Guid(Attribute a)
+		{
+			return a.vGuid;
+		}
+		
+		[return: MarshalAs(UnmanagedType.U1)]
+		public static implicit operator bool(Attribute a)
+		{
+			return a.vBool;
+		}
+		
+		public static implicit operator int(Attribute a)
+		{
+			return a.vInt32;
+		}
+		
+		public static implicit operator long(Attribute a)
+		{
+			return a.vInt64;
+		}
+		
+		public static implicit operator double(Attribute a)
+		{
+			return a.vDouble;
+		}
+		
+		public static implicit operator string(Attribute a)
+		{
+			return a.vString;
+		}
+		
+		public static implicit operator DateTime(Attribute a)
+		{
+			DateTime ret;
+			ret = a.ConvertDate();
+			return ret;
+		}
+		
+		/// <summary>
+		/// Folds 8-byte values as high ^ low; for example 0x0000000100000002 hashes to 1 ^ 2 = 3.
+		/// </summary>
+		public override int GetHashCode()
+		{
+			switch (Type)
+			{
+				case FieldType.Null:
+				{
+					return 0;
+				}
+				case FieldType.Bool:
+				{
+					return (vBool ? 1 : 0);
+				}
+				case FieldType.Int32:
+				{
+					return vInt32;
+				}
+				case FieldType.Int64:
+				{
+					return vInt32High ^ vInt32;
+				}
+				case FieldType.Double:
+				{
+					return vInt32High ^ vInt32;
+				}
+				case FieldType.String:
+				{
+					// A null vString makes this throw.
+					return vString.GetHashCode();
+				}
+				case FieldType.Date:
+				{
+					return vInt32High ^ vInt32;
+				}
+				case FieldType.Guid:
+				{
+					return vGuid.GetHashCode();
+				}
+				case FieldType.Time:
+				{
+					return vInt32High ^ vInt32;
+				}
+			}
+			return 0;
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using VecLib;
+using Microsoft.VisualC;
+using System.Drawing.Imaging;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+
+namespace Welvavio
+{
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	public class Services
+	{
+	}
+}

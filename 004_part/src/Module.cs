@@ -1,0 +1,152 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+
+internal unsafe partial class Module
+{
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    [SpecialName]
+    public static extern unsafe ZalvoTia.IScript* ConstructScript(ZalvoTia.IScript* script);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void DestroyScript(ZalvoTia.IScript* script);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void delete(void* block);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void ReleaseObject(void* block);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe AFX_MSGMAP* GetBaseMessageMap();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    [SpecialName]
+    public static extern unsafe CWinApp* ConstructWinApp(CWinApp* app, sbyte* appName);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void DestroyWinApp(CWinApp* app);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int WinAppExitInstance(CWinApp* app);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int WinAppInitInstance(CWinApp* app);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void NativeEntry();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int _DllMainCRTStartup(void* module, uint reason, void* reserved);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void Sleep(uint milliseconds);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int InterlockedExchange(int* target, int value);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern uint GetCurrentThreadId();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void* @new(uint size);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void NativeInit();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void free(void* block);
+
+    public static unsafe void ReleaseEngine(GisScript.Engine* ar)
+    {
+    }
+
+    public static unsafe void DestroyApp(CGisScriptApp* ar)
+    {
+        // Tears down through the CWinApp base, so the application object is treated as starting
+        // with a CWinApp.
+        DestroyWinApp((CWinApp*)ar);
+    }
+
+    public static unsafe int ExitInstance(CGisScriptApp* ar)
+    {
+        // The base exit code is discarded and 1 is always returned.
+        WinAppExitInstance((CWinApp*)ar);
+        return 1;
+    }
+
+    public static unsafe int InitInstance(CGisScriptApp* ar)
+    {
+        return WinAppInitInstance((CWinApp*)ar);
+    }
+
+    public static unsafe void Dump(CObject* ar, CDumpContext* dc)
+    {
+    }
+
+    public static unsafe void AssertValid(CObject* ar)
+    {
+    }
+
+    public static unsafe void Serialize(CObject* @as, CArchive* ar)
+    {
+    }
+
+    public static void DllEnsureInit()
+    {
+        // Initialises the C runtime for this DLL. Call it before any native code that depends on
+        // the runtime.
+        __crt_dll_initialize();
+    }
+
+    public static void DllForceTerm()
+    {
+        __crt_dll_terminate();
+    }
+
+    /// <summary>
+    /// Creates the shared engine once per ScriptGlobals, on first call. Byte 4 is the "already
+    /// created" flag and the engine pointer is stored at offset 0. The check and the stores are not
+    /// atomic, so concurrent first calls can each build an engine.
+    /// </summary>
+    public static unsafe void EnsureEngine(GisScript.ScriptGlobals* ar)
+    {
+        if (*((byte*)ar + 4) == 0)
+        {
+            nj(ar);
+            // Allocates the four-byte engine block before construction. A null result is not an
+            // error: the stored engine pointer is then null and the flag is still set, so creation
+            // is never retried.
+            GisScript.Engine* @as = (GisScript.Engine*)@new(4u);
+            bool constructed = false;
+            GisScript.Engine* engine;
+            try
+            {
+                if (@as != null)
+                {
+                    engine = mt(@as);
+                }
+                else
+                {
+                    engine = null;
+                }
+
+                // Reached only if mt returns normally, so the finally block can tell a completed
+                // construction from one that threw.
+                constructed = true;
+            }
+            finally
+            {
+                if (!constructed)
+                {
+                    // Frees the raw block only when mt threw. The exception keeps propagating, the
+                    // pointer and flag stay unset, and the next call tries again.
+                    delete((void*)@as);
+                }
+            }
+
+            *((GisScript.Engine**)ar) = engine;
+            *((sbyte*)ar + 4) = 1;
+        }
+    }
+}
