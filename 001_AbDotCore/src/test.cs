@@ -22,7 +22,7 @@ namespace AbDotCore
         }
         public void HelloWorld(CommandContext c)
         {
-            c.Drawing.Prompt(PromptType.COMMAND, "Hello from C#\n");
+            c.Drawing.Prompt(PromptType.Normal, "Hello from C#\n");
         }
         public void TestCommand(CommandContext c)
         {

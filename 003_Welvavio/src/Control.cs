@@ -15,7 +15,7 @@ namespace Welvavio
 	{
 		private Welvavio.Globals mGlobals;
 		
-		protected unsafe Syvenia.AbControl* mNativeControl;
+		protected unsafe Albion.AbControl* mNativeControl;
 		
 		private Container components;
 		
@@ -25,7 +25,7 @@ namespace Welvavio
 			{
 				// Goes through the factory so repeated reads return the same Drawing for the same
 				// native drawing.
-				return mGlobals.mDrawingFactory.GetDrawing(Module.afa(mNativeControl));
+				return mGlobals.mDrawingFactory.GetDrawing(Module.GetControlDrawing(mNativeControl));
 			}
 		}
 		

@@ -19,7 +19,7 @@ namespace Welvavio
 			{
 				// The engine is shut down before the runtime library terminates, since the engine
 				// may still depend on it.
-				Module.SyveniaShutdown();
+				Module.AlbionShutdown();
 				Module.__crt_dll_terminate();
 			}
 			catch (Exception e)

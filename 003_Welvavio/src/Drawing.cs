@@ -49,8 +49,8 @@ namespace Welvavio
 		/// </summary>
 		internal unsafe void LoadWrappers()
 		{
-			mLayerTable = new LayerTable(Module.ada(Native));
-			mTextStyleTable = new TextStyleTable(Module.acz(Native));
+			mLayerTable = new LayerTable(Module.GetLayerTable(Native));
+			mTextStyleTable = new TextStyleTable(Module.GetTextStyleTable(Native));
 			mNameTable = new EntityNameTable((AbEntityNameCache*)((byte*)(Native) + 352));
 			mProcessor = new CommandProcessor(this);
 			mSelection = new Selection((AbSelection*)((byte*)(Native) + 208));
@@ -144,7 +144,7 @@ namespace Welvavio
 		public unsafe Selection SelectAll()
 		{
 			Selection selection = new Selection(this);
-			Module.adb(Native, selection.Native, 15);
+			Module.SetDrawingSelection(Native, selection.Native, 15);
 			return selection;
 		}
 		

@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
+using Guid = System.Guid;
 
 internal partial class Module
 {
@@ -20,14 +21,18 @@ internal partial class Module
     /// </summary>
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe Guid* ConstructGuid(Guid* p0, _GUID* p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbBounds3D* ConstructBounds3D(AbBounds3D* p0, double p1, double p2, double p3, double p4, double p5, double p6);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint GetColorRgba(AbColor* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe short GetColorIndex(AbColor* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbColor* ConstructColor(AbColor* p0, int p1, uint p2);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbLineType* ConstructLineType(AbLineType* p0, short p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -40,6 +45,7 @@ internal partial class Module
     public static extern float GetStrokeScale();
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern float ScaleStroke(float p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbLineWidth* ConstructLineWidth(AbLineWidth* p0, float p1);
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
@@ -61,6 +67,7 @@ internal partial class Module
     public static extern unsafe bool ContainsRecord(AbTable* p0, AbTableRecord* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbName* GetEntityName(AbEntity* p0, AbName* p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbColor* AssignColor(AbColor* p0, AbColor* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -77,16 +84,19 @@ internal partial class Module
     /// Memory from AllocateMemory must go back through the matching native free routine, not
     /// through the managed heap.
     /// </summary>
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* AllocateMemory(uint p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void ReleaseMemory(void* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyPointEnt(AbPointEnt* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void FreeMemory(void* p0);
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbCircle* ConstructCircle(AbCircle* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetCircleRadius(AbCircle* p0, double p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -95,31 +105,40 @@ internal partial class Module
     public static extern unsafe void DestroyCircle(AbCircle* p0);
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbArc* ConstructArc(AbArc* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe double GetArcRadius(AbArc* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetArcRadius(AbArc* p0, double p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe d* GetArcCenter(AbArc* p0, d* p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe float GetArcStartAngle(AbArc* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetArcStartAngle(AbArc* p0, float p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe float GetArcEndAngle(AbArc* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetArcEndAngle(AbArc* p0, float p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyArc(AbArc* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbLine* ConstructLine(AbLine* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyLine(AbLine* p0);
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbPolyline* ConstructPolyline(AbPolyline* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool IsPolylineClosed(AbPolyline* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetPolylineClosed(AbPolyline* p0, bool p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -152,6 +171,7 @@ internal partial class Module
     public static extern unsafe AbTextStyle* ConstructTextStyle(AbTextStyle* p0, int p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetTextStyle(AbText* p0, AbTextStyle p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetTextHeight(AbText* p0, double p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -181,6 +201,7 @@ internal partial class Module
     public static extern unsafe bool IsLayerFrozen(AbLayer* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetLayerLoadedFrozen(AbLayer* p0, bool p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void AddEntityToLayer(AbLayer* p0, AbEntity* p1, bool p2);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -195,22 +216,28 @@ internal partial class Module
     /// Hands control back to the native message loop so the interface stays responsive during long
     /// managed work.
     /// </summary>
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern void AbSystemYieldControl();
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbComGetPoint* ConstructGetPointCommand(AbComGetPoint* p0, sbyte* p1);
     /// <summary>
     /// Objects allocated with new must be released with the matching delete, after their destructor
     /// has run.
     /// </summary>
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* @new(uint p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void delete(void* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyGetPointCommand(AbComGetPoint* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int GetSelectionCount(AbSelection* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbEntity* GetSelectedEntity(AbSelection* p0, int p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -218,20 +245,28 @@ internal partial class Module
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool AddToSelection(AbSelection* p0, AbName* p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void AddToSelection(AbSelection* p0, AbEntity* p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe HWND__* GetViewportWindow(AbCommandProcessor* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbTextStyleTable* GetTextStyleTable(AbDrawing* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbLayerTable* GetLayerTable(AbDrawing* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetDrawingSelection(AbDrawing* p0, AbSelection* p1, int p2);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetDrawingBounds(AbDrawing* p0, AbBounds3D* p1, int p2);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int BaseInitInstance(CWinApp* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int BaseExitInstance(CWinApp* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -264,10 +299,13 @@ internal partial class Module
     public static extern unsafe XStringA* GetTextStyleName(AbTextStyleRecord* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe XStringA* GetTextStyleFontName(AbTextStyleRecord* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbDrawing* ConstructDrawing(AbDrawing* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyDrawing(AbDrawing* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe CWinApp* ConstructWinApp(CWinApp* p0, sbyte* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -302,28 +340,38 @@ internal partial class Module
     public static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroySpecialRender(Albion.Render.AbSpecialRender* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyViewDescription(Albion.AbViewDescription* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CloseDiskFile(AbCore.DiskFile* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyDiskFile(AbCore.DiskFile* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SaveBitmap(Gdiplus.Bitmap* p0, _GUID* p1, AbCore.IFile* p2, float p3);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int GetEncoderClsid(XStringW* p0, _GUID* p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool OpenDiskFile(AbCore.DiskFile* p0, ushort* p1, ushort* p2);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbCore.DiskFile* ConstructDiskFile(AbCore.DiskFile* p0);
     /// <summary>
     /// The returned bitmap belongs to the caller, who must release it.
     /// </summary>
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe Gdiplus.Bitmap* RenderToBitmap(Albion.Render.AbSpecialRender* p0, Albion.AbViewDescription* p1, int p2, int p3, Rect2I p4, AbSelection* p5);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe Rect2I* ConstructRect(Rect2I* p0, int p1, int p2, int p3, int p4);
     /// <summary>
@@ -331,8 +379,10 @@ internal partial class Module
     /// </summary>
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void PixelToModel(Albion.AbViewDescription* p0, d* p1, double p2, double p3);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe Albion.AbViewDescription* ConstructViewDescription(Albion.AbViewDescription* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe Albion.Render.AbSpecialRender* ConstructSpecialRender(Albion.Render.AbSpecialRender* p0, AbDrawing* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -354,13 +404,17 @@ internal partial class Module
     public static extern unsafe void SetControlRect(Albion.AbControl* p0, CRect p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void InvalidateControl(Albion.AbControl* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbDrawing* GetControlDrawing(Albion.AbControl* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe IAbCommandTarget* ConstructCommandTarget(IAbCommandTarget* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool AddCommandDescription(AbFuncMap* p0, AbComDesc* p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbComDesc* ConstructCommandDescription(AbComDesc* p0, IAbCommandTarget* p1, XStringA* p2, uint p3, uint p4);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -381,8 +435,10 @@ internal partial class Module
     /// The matching AlbionShutdown is expected once the work that depends on initialisation is
     /// over.
     /// </summary>
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern int AlbionInitialize(bool p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern void AlbionShutdown();
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -391,23 +447,29 @@ internal partial class Module
     public static extern void AbPluginDllTerminate();
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbPlugin* ConstructPlugin(AbPlugin* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyPlugin(AbPlugin* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte* GetStringBuffer(ATL.ea* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void free(void* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbCommand* ConstructCommand(AbCommand* p0, AbDrawing* p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyCommand(AbCommand* p0);
     /// <summary>
     /// Registers a command with the processor so the processor can cancel it.
     /// </summary>
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int AddCancelingCommand(AbCommandProcessor* p0, AbCommand* p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe _FILETIME* DateToFileTime(Panacea.Sys.Date* p0, _FILETIME* p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe Panacea.Sys.Date* ConstructDate(Panacea.Sys.Date* p0, long p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -425,10 +487,78 @@ internal partial class Module
     public static extern unsafe Guid* AssignGuid(Guid* p0, Guid* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe Albion.Database.AbDBAttribute* GetChildAttribute(Albion.Database.AbDBAttribute* p0, int p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbSelection* ConstructSelection(AbSelection* p0, AbDrawing* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroySelection(AbSelection* p0);
+    /// <summary>
+    /// Engine functions the managed code needs beyond the ones above.
+    /// </summary>
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern void __crt_dll_terminate();
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void ShowPrompt(AbDrawing* p0, int p1, ushort* p2);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe AbFuncMap* GetCommandMap();
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe AbLayer* GetCurrentLayer(AbDrawing* p0);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe AbBounds3D* GetEntityBounds(AbEntity* p0, AbBounds3D* p1);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void AbEntityDelete(AbEntity* p0);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void AbCommandDelete(AbCommand* p0);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int GetTableRecordCount(AbTable* p0);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe AbTableRecord* GetTableRecord(AbTable* p0, int p1);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static extern unsafe bool DeleteTableRecord(AbTable* p0, AbTableRecord* p1);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static extern unsafe bool IsLayerVisible(AbLayer* p0);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void SetLayerVisible(AbLayer* p0, bool p1);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static extern unsafe bool IsLayerLocked(AbLayer* p0);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void SetLayerLocked(AbLayer* p0, bool p1);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void DeletePolylinePoints(AbPolyline* p0, int p1, int p2);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void ReversePolyline(AbPolyline* p0);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe float GetTextAngle(AbText* p0);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void SetTextAngle(AbText* p0, float p1);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static extern unsafe bool IsTextMultiLine(AbText* p0);
+    [DllImport("Albion")]
+    [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void SetTextMultiLine(AbText* p0, bool p1);
 
     /// <summary>
     /// This writes the three components as consecutive doubles at offsets 0, 8 and 16, so the

@@ -68,7 +68,7 @@ namespace Welvavio
 			// Only this constructor allocates native memory (144 bytes) and marks it owned; no
 			// release is shown here.
 			OwnNative = true;
-			Native = Module.afr((AbSelection*)Module.@new(144u), draw.Native);
+			Native = Module.ConstructSelection((AbSelection*)Module.@new(144u), draw.Native);
 		}
 		
 		/// <summary>
@@ -89,7 +89,7 @@ namespace Welvavio
 		{
 			get
 			{
-				return Module.acu(Native);
+				return Module.GetSelectionCount(Native);
 			}
 		}
 		
@@ -97,18 +97,18 @@ namespace Welvavio
 		public unsafe Welvavio.Entities.Entity get_Item(int index)
 		{
 			// Same as get_Entity; both build a fresh wrapper for each call.
-			return EntityWrapperFactory.MakeWrapper(Module.acv(Native, index));
+			return EntityWrapperFactory.MakeWrapper(Module.GetSelectedEntity(Native, index));
 		}
 		
 		[SpecialName]
 		public unsafe Welvavio.Entities.Entity get_Entity(int index)
 		{
-			return EntityWrapperFactory.MakeWrapper(Module.acv(Native, index));
+			return EntityWrapperFactory.MakeWrapper(Module.GetSelectedEntity(Native, index));
 		}
 		
 		public unsafe void Insert(Welvavio.Entities.Entity ent)
 		{
-			Module.acx(Native, ent.NativeBase);
+			Module.AddToSelection(Native, ent.NativeBase);
 		}
 	}
 }

@@ -29,7 +29,7 @@ namespace Welvavio
 					return new IntPtr(0);
 				}
 				// Same offset 424 as CommandProcessor uses to find the embedded processor.
-				return new IntPtr(Module.acy((AbCommandProcessor*)((byte*)(Native) + 424)));
+				return new IntPtr(Module.GetViewportWindow((AbCommandProcessor*)((byte*)(Native) + 424)));
 			}
 		}
 	}

@@ -108,5 +108,28 @@ namespace Welvavio.Commands
 	public class GetPoint : NativeCommandWrapper
 	{
 		internal unsafe AbComGetPoint* GP;
+
+		public unsafe GetPoint(string prompt)
+		{
+			XStringA text;
+			GP = Module.ConstructGetPointCommand((AbComGetPoint*)Module.@new((uint)sizeof(AbComGetPoint)), (sbyte*)Module.ToNative(&text, prompt)->Buffer);
+			Module.ReleaseString(&text);
+			Native = (AbCommand*)GP;
+		}
+
+		/// <summary>
+		/// Makes the engine's get-point command the active one and waits until the engine
+		/// finishes or cancels it.
+		/// </summary>
+		public override unsafe void Do()
+		{
+			Module.AddCancelingCommand(Drawing.Processor.Native, Native);
+			while (!Cancelled && Native->FinishRequested == 0 && Native->Cancelled == 0)
+				Idle();
+			if (Native->Cancelled != 0)
+				Cancel();
+		}
+
+		public unsafe Vec3 PtWorld { get { return new Vec3(GP->PtWorld.x, GP->PtWorld.y, GP->PtWorld.z); } }
 	}
 }

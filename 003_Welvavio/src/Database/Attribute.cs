@@ -52,7 +52,11 @@ namespace Welvavio.Database
 		[FieldOffset(0x00000004)]
 		public Guid vGuid;
 		
-		[FieldOffset(0x00000014)]
+		/// <summary>
+		/// Past vGuid at the next 8-byte boundary: a 64-bit runtime refuses a reference field at
+		/// 0x14.
+		/// </summary>
+		[FieldOffset(0x00000018)]
 		public string vString;
 		
 		/// <summary>

@@ -1,5 +1,5 @@
 using VecLib;
-using Syvenia.Database;
+using Albion.Database;
 using Microsoft.VisualC;
 using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;

@@ -74,6 +74,13 @@ namespace Welvavio.Entities
 	{
 		internal unsafe AbLine* Native { get { return (AbLine*)NativeBase; } }
 		internal unsafe Line(AbLine* native) : base((AbLineEntity*)native) { }
+		/// <summary>
+		/// A new line belongs to this wrapper until it is inserted.
+		/// </summary>
+		public unsafe Line() : base((AbLineEntity*)Module.ConstructLine((AbLine*)Module.@new((uint)sizeof(AbLine)))) { Dangling = true; }
+
+		public unsafe Vec3 P1 { get { return new Vec3(Native->P1.x, Native->P1.y, Native->P1.z); } set { Module.ToNative(&Native->P1, value); } }
+		public unsafe Vec3 P2 { get { return new Vec3(Native->P2.x, Native->P2.y, Native->P2.z); } set { Module.ToNative(&Native->P2, value); } }
 	}
 	public partial class Polyline : LineEntity
 	{
@@ -122,5 +129,26 @@ namespace Welvavio
 	public class EntityWrapperFactory
 	{
 		public EntityWrapperFactory() { }
+
+		/// <summary>
+		/// Wraps a native entity in the class that matches its kind; null for none.
+		/// </summary>
+		public static unsafe Entities.Entity MakeWrapper(AbEntity* ent)
+		{
+			if (ent == null) return null;
+			switch (ent->Kind)
+			{
+				case 1: return new Entities.Point((AbPointEnt*)ent);
+				case 2: return new Entities.Line((AbLine*)ent);
+				case 3: return new Entities.Circle((AbCircle*)ent);
+				case 4: return new Entities.Arc((AbArc*)ent);
+				case 5: return new Entities.Polyline((AbPolyline*)ent);
+				case 6: return new Entities.Polygon((AbPolygon*)ent);
+				case 7: return new Entities.Hatch((AbHatch*)ent);
+				case 8: return new Entities.Arrow((AbArrow*)ent);
+				case 9: return new Entities.Text((AbText*)ent);
+			}
+			return new Entities.Entity(ent);
+		}
 	}
 }
