@@ -11,6 +11,7 @@ internal unsafe partial class Module
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyScript(ZalvoTia.IScript* script);
 
+    [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void delete(void* block);
 
@@ -20,16 +21,20 @@ internal unsafe partial class Module
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe AFX_MSGMAP* GetBaseMessageMap();
 
+    [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     [SpecialName]
     public static extern unsafe CWinApp* ConstructWinApp(CWinApp* app, sbyte* appName);
 
+    [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyWinApp(CWinApp* app);
 
+    [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int WinAppExitInstance(CWinApp* app);
 
+    [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int WinAppInitInstance(CWinApp* app);
 
@@ -48,6 +53,7 @@ internal unsafe partial class Module
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern uint GetCurrentThreadId();
 
+    [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* @new(uint size);
 
@@ -56,6 +62,26 @@ internal unsafe partial class Module
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void free(void* block);
+
+    /// <summary>
+    /// Engine functions the managed code needs beyond the ones above.
+    /// </summary>
+    [DllImport("Albion")]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void nj(GisScript.ScriptGlobals* globals);
+
+    [DllImport("Albion")]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    [SpecialName]
+    public static extern unsafe GisScript.Engine* mt(GisScript.Engine* engine);
+
+    [DllImport("Albion")]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void __crt_dll_initialize();
+
+    [DllImport("Albion")]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void __crt_dll_terminate();
 
     public static unsafe void ReleaseEngine(GisScript.Engine* ar)
     {

@@ -32,14 +32,17 @@ internal partial class Module
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbGis.Script.IScriptProvider* ScriptProviderConstruct(AbGis.Script.IScriptProvider* p0);
 
+    [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* @new(uint p0);
 
+    [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void delete(void* p0);
 
+    [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void FreeBuffer(void* p0);
@@ -73,10 +76,12 @@ internal partial class Module
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe CWinApp* WinAppConstruct(CWinApp* p0, sbyte* p1);
 
+    [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void WinAppDestruct(CWinApp* p0);
 
+    [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int WinAppInitInstance(CWinApp* p0);
@@ -91,12 +96,13 @@ internal partial class Module
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe Syvenia.Database.AbDB* GetJoinedDatabase(Syvenia.Database.AbJoinedDB* p0);
+    public static extern unsafe Albion.Database.AbDB* GetJoinedDatabase(Albion.Database.AbJoinedDB* p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint wcslen(ushort* p0);
 
+    [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
@@ -106,6 +112,7 @@ internal partial class Module
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void ScriptEngineDestruct(AbGis.Script.IScriptEngine* p0);
 
+    [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
@@ -259,6 +266,7 @@ internal partial class Module
     {
         AbScript.Engine engine = new AbScript.Engine();
         engine.Script = "MessageBox.Show( \"2 ^ 14 = \" + Math.pow( 2, 14 ) );";
+        engine.Compile(AbScript.Language.JScript, new string[0]);
         engine.Execute(true);
     }
 

@@ -798,6 +798,44 @@ int SaveBitmap(Bitmap *bmp, GUID *encoder, DiskFile *file, float quality)
 	return fflush(file->Stream) == 0 ? 0 : 1;
 }
 
+/* ---- The GIS parts: script engine bases, compile errors and the shared engine ---- */
+
+/* GisNet's ScriptEngine and GisScript's Engine start with these bases. */
+typedef struct { int VTable; } IScriptEngine;
+typedef struct { int VTable; } IScript;
+/* GisNet names the description string l; it is laid out as an XStringA. */
+typedef struct { int Severity, Line, ColumnStart, ColumnEnd; XStringA Description; } CompileError;
+
+void __crt_dll_initialize(void);
+
+IScriptEngine *ScriptEngineConstruct(IScriptEngine *engine)
+{
+	engine->VTable = 1;
+	return engine;
+}
+
+CompileError *CompileErrorConstruct(CompileError *error)
+{
+	memset(error, 0, sizeof *error);
+	return error;
+}
+
+IScript *ConstructScript(IScript *script)
+{
+	script->VTable = 1;
+	return script;
+}
+
+/* GisScript.Engine's constructor: the script base is all of it. */
+IScript *mt(IScript *engine) { return ConstructScript(engine); }
+
+/* What EnsureEngine runs before it builds the engine: the runtime start of the script DLL. */
+void nj(void *globals)
+{
+	(void)globals;
+	__crt_dll_initialize();
+}
+
 /* ---- Application and runtime ---- */
 
 typedef struct { char *AppName; int Running; } CWinApp;
@@ -810,8 +848,11 @@ CWinApp *ConstructWinApp(CWinApp *app, const char *name)
 }
 
 void DestroyWinApp(CWinApp *app) { arena_free(app->AppName); }
+void WinAppDestruct(CWinApp *app) { DestroyWinApp(app); }
 int BaseInitInstance(CWinApp *app) { app->Running = 1; return 1; }
+int WinAppInitInstance(CWinApp *app) { return BaseInitInstance(app); }
 int BaseExitInstance(CWinApp *app) { app->Running = 0; return 0; }
+int WinAppExitInstance(CWinApp *app) { return BaseExitInstance(app); }
 void DestroyPlugin(void *plugin) { (void)plugin; }
 int AlbionInitialize(int p0) { (void)p0; return 1; }
 void AlbionShutdown(void) { fflush(stdout); }
