@@ -293,7 +293,7 @@ namespace Welvavio.Tables
 
 		[return: MarshalAs(UnmanagedType.U1)] public unsafe bool DeleteRecord(TableRecord rec) { return NatDeleteRecord(NativeBase, rec.NativeBase); }
 
-		public IEnumerator GetEnumerator() { return this; }
+		public IEnumerator GetEnumerator() { Reset(); return this; }
 
 		protected int EnumCurrent;
 		/// <summary>

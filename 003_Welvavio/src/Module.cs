@@ -78,6 +78,7 @@ internal partial class Module
     public static extern unsafe AbBrush* ConstructBrush(AbBrush* p0, AbBrush* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbBrush* AssignBrush(AbBrush* p0, AbBrush* p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbPointEnt* ConstructPointEnt(AbPointEnt* p0);
     /// <summary>
@@ -94,6 +95,7 @@ internal partial class Module
     [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void FreeMemory(void* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbCircle* ConstructCircle(AbCircle* p0);
     [DllImport("Albion")]
@@ -103,6 +105,7 @@ internal partial class Module
     public static extern unsafe d* GetCircleCenter(AbCircle* p0, d* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyCircle(AbCircle* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbArc* ConstructArc(AbArc* p0);
     [DllImport("Albion")]
@@ -132,6 +135,7 @@ internal partial class Module
     public static extern unsafe AbLine* ConstructLine(AbLine* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyLine(AbLine* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbPolyline* ConstructPolyline(AbPolyline* p0);
     [DllImport("Albion")]
@@ -149,20 +153,24 @@ internal partial class Module
     public static extern unsafe void RegenPolyline(AbPolyline* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyPolyline(AbPolyline* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbPolygon* ConstructPolygon(AbPolygon* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe d* GetPolygonVertex(AbPolygon* p0, d* p1, int p2);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyPolygon(AbPolygon* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbHatch* ConstructHatch(AbHatch* p0, AbDrawing* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyHatch(AbHatch* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbArrow* ConstructArrow(AbArrow* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyArrow(AbArrow* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbText* ConstructText(AbText* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -279,6 +287,7 @@ internal partial class Module
     public static extern unsafe void SetArcCenter(AbArc* p0, d* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetPolylineVertex(AbPolyline* p0, int p1, d* p2);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void AddPolylineVertex(AbPolyline* p0, d* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -393,15 +402,20 @@ internal partial class Module
     public static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern void InitializeControlContainer();
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyControl(Albion.AbControl* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool CreateControl(Albion.AbControl* p0, CRect p1, HWND__* p2, AbDrawing* p3, Albion.IAbControlManager* p4);
+    [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe Albion.AbControl* ConstructControl(Albion.AbControl* p0);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetControlRect(Albion.AbControl* p0, CRect p1);
+    [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void InvalidateControl(Albion.AbControl* p0);
     [DllImport("Albion")]

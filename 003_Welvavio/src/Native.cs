@@ -108,7 +108,8 @@ namespace Welvavio.Commands
 
 namespace Albion
 {
-	public struct AbControl { }
+	// A drawing view: its drawing, whether it made that drawing, its window and its place there.
+	public unsafe struct AbControl { public AbDrawing* Drawing; public int OwnsDrawing; public HWND__* Window; public CRect Rect; }
 	public struct IAbControlManager { }
 	// What a render looks at: the model point at the centre, the model size across the shorter
 	// side, and the view's rotation in radians.

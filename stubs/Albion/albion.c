@@ -256,6 +256,108 @@ AbLine *ConstructLine(AbLine *line)
 
 void DestroyLine(AbLine *line) { (void)line; }
 
+/* The other kinds start empty too: no size, no angles, no points. */
+AbPointEnt *ConstructPointEnt(AbPointEnt *pt)
+{
+	memset(pt, 0, sizeof(*pt));
+	return construct_entity(pt, KIND_POINT);
+}
+
+AbCircle *ConstructCircle(AbCircle *circle)
+{
+	memset(circle, 0, sizeof(*circle));
+	construct_line_entity(circle, KIND_CIRCLE);
+	return circle;
+}
+
+AbArc *ConstructArc(AbArc *arc)
+{
+	memset(arc, 0, sizeof(*arc));
+	construct_line_entity(arc, KIND_ARC);
+	return arc;
+}
+
+AbPolyline *ConstructPolyline(AbPolyline *poly)
+{
+	memset(poly, 0, sizeof(*poly));
+	construct_line_entity(poly, KIND_POLYLINE);
+	return poly;
+}
+
+AbPolygon *ConstructPolygon(AbPolygon *poly)
+{
+	memset(poly, 0, sizeof(*poly));
+	construct_line_entity(poly, KIND_POLYGON);
+	return poly;
+}
+
+AbHatch *ConstructHatch(AbHatch *hatch, AbDrawing *drawing)
+{
+	memset(hatch, 0, sizeof(*hatch));
+	construct_line_entity(hatch, KIND_HATCH);
+	hatch->Drawing = drawing;
+	return hatch;
+}
+
+AbArrow *ConstructArrow(AbArrow *arrow)
+{
+	memset(arrow, 0, sizeof(*arrow));
+	construct_line_entity(arrow, KIND_ARROW);
+	return arrow;
+}
+
+AbText *ConstructText(AbText *text)
+{
+	memset(text, 0, sizeof(*text));
+	return construct_entity(text, KIND_TEXT);
+}
+
+void SetCircleRadius(AbCircle *circle, double radius) { circle->Radius = radius; }
+double GetArcRadius(AbArc *arc) { return arc->Radius; }
+void SetArcRadius(AbArc *arc, double radius) { arc->Radius = radius; }
+float GetArcStartAngle(AbArc *arc) { return arc->StartAngle; }
+void SetArcStartAngle(AbArc *arc, float angle) { arc->StartAngle = angle; }
+float GetArcEndAngle(AbArc *arc) { return arc->EndAngle; }
+void SetArcEndAngle(AbArc *arc, float angle) { arc->EndAngle = angle; }
+
+unsigned char IsPolylineClosed(AbPolyline *poly) { return (unsigned char)poly->Closed; }
+void SetPolylineClosed(AbPolyline *poly, int closed) { poly->Closed = closed != 0; }
+
+/* The points live in one arena buffer, grown by one for each vertex added. */
+void AddPolylineVertex(AbPolyline *poly, d *pt)
+{
+	d *points = arena_alloc((poly->Count + 1) * sizeof(d));
+	if (poly->Count)
+		memcpy(points, poly->Points, poly->Count * sizeof(d));
+	points[poly->Count++] = *pt;
+	arena_free(poly->Points);
+	poly->Points = points;
+}
+
+/* Deletes the points from start to end, both included; a range outside the points deletes none. */
+void DeletePolylinePoints(AbPolyline *poly, int start, int end)
+{
+	if (start < 0 || end >= poly->Count || start > end)
+		return;
+	memmove(poly->Points + start, poly->Points + end + 1, (poly->Count - end - 1) * sizeof(d));
+	poly->Count -= end - start + 1;
+}
+
+void ReversePolyline(AbPolyline *poly)
+{
+	for (int a = 0, b = poly->Count - 1; a < b; a++, b--) {
+		d pt = poly->Points[a];
+		poly->Points[a] = poly->Points[b];
+		poly->Points[b] = pt;
+	}
+}
+
+void SetTextHeight(AbText *text, double height) { text->Height = height; }
+float GetTextAngle(AbText *text) { return text->Angle; }
+void SetTextAngle(AbText *text, float angle) { text->Angle = angle; }
+unsigned char IsTextMultiLine(AbText *text) { return (unsigned char)text->MultiLine; }
+void SetTextMultiLine(AbText *text, int multiLine) { text->MultiLine = multiLine != 0; }
+
 AbBounds3D *GetEntityBounds(AbEntity *ent, AbBounds3D *b)
 {
 	ConstructBounds3D(b, 0, 0, 0, 0, 0, 0);
@@ -267,8 +369,11 @@ AbBounds3D *GetEntityBounds(AbEntity *ent, AbBounds3D *b)
 	return b;
 }
 
+/* A polyline (an arrow is one) owns its points. */
 void AbEntityDelete(AbEntity *ent)
 {
+	if (ent->Kind == KIND_POLYLINE || ent->Kind == KIND_ARROW)
+		arena_free(((AbPolyline *)ent)->Points);
 	arena_free(ent);
 }
 
@@ -279,6 +384,7 @@ typedef struct { PtrList Records; } AbTable;
 typedef struct { AbTable Table; } AbLayerTable;
 typedef struct { AbTable Table; } AbTextStyleTable;
 typedef struct { AbTableRecord Record; AbDrawing *Drawing; char *Name; int Visible, Locked, Frozen, LoadedFrozen; } AbLayer;
+typedef struct { AbTableRecord Record; char *Name; } AbTextStyleRecord;
 
 static void table_add(AbTable *table, AbTableRecord *rec)
 {
@@ -393,6 +499,10 @@ AbDrawing *ConstructDrawing(AbDrawing *drawing)
 {
 	memset(drawing, 0, sizeof(*drawing));
 	drawing->CurrentLayer = new_layer(drawing, "0");
+	/* Like a CAD drawing, a new one has the "Standard" text style. */
+	AbTextStyleRecord *style = arena_alloc(sizeof(AbTextStyleRecord));
+	style->Name = arena_strdup("Standard");
+	table_add(&drawing->TextStyles.Table, &style->Record);
 	ConstructSelection(&drawing->Selection, drawing);
 	drawing->Processor.Drawing = drawing;
 	drawing->DrawingId = __atomic_fetch_add(&next_drawing_id, 1, __ATOMIC_SEQ_CST);
@@ -407,6 +517,11 @@ void DestroyDrawing(AbDrawing *drawing)
 		AbLayer *layer = drawing->Layers.Table.Records.Items[n];
 		arena_free(layer->Name);
 		arena_free(layer);
+	}
+	for (int n = 0; n < drawing->TextStyles.Table.Records.Count; n++) {
+		AbTextStyleRecord *style = drawing->TextStyles.Table.Records.Items[n];
+		arena_free(style->Name);
+		arena_free(style);
 	}
 	arena_free(drawing->Layers.Table.Records.Items);
 	arena_free(drawing->TextStyles.Table.Records.Items);
@@ -643,6 +758,44 @@ const char *GetCommandName(AbFuncMap *map, int index)
 	if (index < 0 || index >= map->Descriptions.Count)
 		return NULL;
 	return (const char *)(intptr_t)((AbComDesc *)map->Descriptions.Items[index])->Name.Buffer;
+}
+
+/* ---- Control: a drawing view in a host window; the stand-in draws nothing on screen. ---- */
+
+typedef struct { int left, top, right, bottom; } CRect;
+typedef struct { AbDrawing *Drawing; int OwnsDrawing; void *Window; CRect Rect; } AbControl;
+
+AbControl *ConstructControl(AbControl *control)
+{
+	memset(control, 0, sizeof(*control));
+	return control;
+}
+
+/* Handed no drawing, the control makes one of its own, which it destroys with itself. */
+unsigned char CreateControl(AbControl *control, CRect rect, void *window, AbDrawing *drawing, void *manager)
+{
+	(void)manager;
+	control->Window = window;
+	control->Rect = rect;
+	control->OwnsDrawing = drawing == NULL;
+	control->Drawing = drawing ? drawing : ConstructDrawing(arena_alloc(sizeof(AbDrawing)));
+	return 1;
+}
+
+void SetControlRect(AbControl *control, CRect rect) { control->Rect = rect; }
+
+/* Nothing is drawn on screen, so there is nothing to repaint. */
+void InvalidateControl(AbControl *control) { (void)control; }
+
+AbDrawing *GetControlDrawing(AbControl *control) { return control->Drawing; }
+
+void DestroyControl(AbControl *control)
+{
+	if (control->OwnsDrawing) {
+		DestroyDrawing(control->Drawing);
+		arena_free(control->Drawing);
+	}
+	control->Drawing = NULL;
 }
 
 /* ---- Rendering: the drawing's lines in their colours, on black, into an RGBA bitmap. ---- */

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using VecLib;
 using Welvavio;
 using Welvavio.Commands;
@@ -107,6 +108,18 @@ namespace AlbionHost
 				case "select":
 					foreach (Entity ent in drawing.SelectAll())
 						drawing.Selection.Insert(ent);
+					return;
+				case "view":
+					// The control's short example: a form with a drawing view, which makes its own drawing.
+					using (Form form = new Form())
+					{
+						Welvavio.Control control = new Welvavio.Control();
+						control.Dock = DockStyle.Fill;
+						form.Text = "view";
+						form.Controls.Add(control);
+						form.Shown += delegate { Console.WriteLine("Drawing " + control.Drawing.DrawingId); };
+						form.ShowDialog();
+					}
 					return;
 			}
 			// The engine calls the registered command's target with its command context.
