@@ -1,28 +1,17 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using AbScript;
 using Welvavio;
-using Welvavio.Commands;
 using Xunit;
 
 public unsafe class AbScriptTests
 {
-	[DllImport("Albion")]
-	private static extern IAbCommandTarget* FindCommandTarget(AbFuncMap* map, sbyte* name);
-
 	private static Form Shown;
-
-	private static Drawing NewDrawing()
-	{
-		AbDrawing* p = Module.ConstructDrawing((AbDrawing*)Module.@new((uint)sizeof(AbDrawing)));
-		return Globals.GetGlobals().mDrawingFactory.GetDrawing(p);
-	}
 
 	// Runs the script with the global Drawing, as QuickScript does; gives the entities added.
 	private static int RunOnDrawing(Language lang, string script)
 	{
-		Drawing d = NewDrawing();
+		Drawing d = TestHost.NewDrawing();
 		Engine e = new Engine();
 		e.SetDrawing(d);
 		e.Script = script;
@@ -86,18 +75,10 @@ public unsafe class AbScriptTests
 	public void TestCommandOpensTheDialog()
 	{
 		new AbScript.UniquePluginLoader();
-		Drawing d = NewDrawing();
-		AbCmdContext* context = (AbCmdContext*)Module.@new((uint)sizeof(AbCmdContext));
-		context->Drawing = d.Native;
-		XStringA text;
-		context->CommandLine = (sbyte*)Module.ToNative(&text, "Welvavio.Script.Test")->Buffer;
-		IAbCommandTarget* target = FindCommandTarget(Module.GetCommandMap(), context->CommandLine);
-
 		Shown = null;
 		Application.Idle += CloseDialog;
-		Module.FunctionTargetDo((FunctionTargetWrapper*)target, context);
+		TestHost.RunCommand(TestHost.NewDrawing(), "Welvavio.Script.Test");
 		Application.Idle -= CloseDialog;
-		Module.ReleaseString(&text);
 		Assert.IsType<QuickScript>(Shown);
 	}
 

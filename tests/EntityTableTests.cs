@@ -8,8 +8,6 @@ public unsafe class EntityTableTests
 {
 	static T* New<T>() where T : unmanaged { return (T*)Module.@new((uint)sizeof(T)); }
 
-	static Drawing NewDrawing() { return new Drawing(Module.ConstructDrawing(New<AbDrawing>())); }
-
 	static Layer CurrentLayer(Drawing drawing) { return new Layer(Module.GetCurrentLayer(drawing.Native)); }
 
 	static int Count(Table table)
@@ -39,7 +37,7 @@ public unsafe class EntityTableTests
 	[Fact]
 	public void EntitiesOfEveryKindKeepTheValuesSetThroughTheEngine()
 	{
-		Drawing drawing = NewDrawing();
+		Drawing drawing = TestHost.NewDrawing();
 		Selection all = MakeEveryKind(drawing);
 		string kinds = "";
 		foreach (Entity ent in all)
@@ -84,7 +82,7 @@ public unsafe class EntityTableTests
 	[Fact]
 	public void LayersHideLockAndTakeEntities()
 	{
-		Drawing drawing = NewDrawing();
+		Drawing drawing = TestHost.NewDrawing();
 		Layer layer = CurrentLayer(drawing);
 		Circle circle = (Circle)EntityWrapperFactory.MakeWrapper((AbEntity*)Module.ConstructCircle(New<AbCircle>()));
 		layer.Insert(circle);
@@ -102,7 +100,7 @@ public unsafe class EntityTableTests
 	[Fact]
 	public void TablesEnumerateEveryRecordFromTheFirstEachTime()
 	{
-		Drawing drawing = NewDrawing();
+		Drawing drawing = TestHost.NewDrawing();
 		for (int pass = 0; pass < 2; pass++)
 		{
 			int layers = 0, styles = 0;
@@ -118,7 +116,7 @@ public unsafe class EntityTableTests
 	[Fact]
 	public void DeletingARecordOfAnotherTableLeavesTheTable()
 	{
-		Drawing drawing = NewDrawing(), other = NewDrawing();
+		Drawing drawing = TestHost.NewDrawing(), other = TestHost.NewDrawing();
 		Layer layer = CurrentLayer(other);
 		Assert.False(drawing.LayerTable.DeleteRecord(layer));
 		Assert.Equal(1, Count(drawing.LayerTable));

@@ -230,86 +230,38 @@ typedef struct { AbFilledEntity Filled; AbDrawing *Drawing; } AbHatch;
 typedef struct { AbPolyline Polyline; } AbArrow;
 typedef struct { AbEntity Entity; d Origin; double Height; float Angle, Scale; int MultiLine, GeometryValid; } AbText;
 
-/* New entities are coloured by layer, continuous and thin. */
-static void *construct_entity(void *ent, int kind)
+/* New entities start empty, coloured by layer; line entities continuous and thin. */
+static void *construct_entity(void *ent, size_t size, int kind)
 {
 	AbEntity *e = ent;
+	memset(ent, 0, size);
 	e->Kind = kind;
 	e->Color.Index = -3;
-	e->Color.RgbaValue = 0;
 	return ent;
 }
 
-static void construct_line_entity(void *ent, int kind)
+static void *construct_line_entity(void *ent, size_t size, int kind)
 {
-	AbLineEntity *le = construct_entity(ent, kind);
+	AbLineEntity *le = construct_entity(ent, size, kind);
 	le->LineType.Value = -1;
-	le->LineWidth.Value = 0.0f;
+	return ent;
 }
 
-AbLine *ConstructLine(AbLine *line)
-{
-	construct_line_entity(line, KIND_LINE);
-	memset(&line->P1, 0, 2 * sizeof(d));
-	return line;
-}
-
+AbLine *ConstructLine(AbLine *line) { return construct_line_entity(line, sizeof(*line), KIND_LINE); }
 void DestroyLine(AbLine *line) { (void)line; }
-
-/* The other kinds start empty too: no size, no angles, no points. */
-AbPointEnt *ConstructPointEnt(AbPointEnt *pt)
-{
-	memset(pt, 0, sizeof(*pt));
-	return construct_entity(pt, KIND_POINT);
-}
-
-AbCircle *ConstructCircle(AbCircle *circle)
-{
-	memset(circle, 0, sizeof(*circle));
-	construct_line_entity(circle, KIND_CIRCLE);
-	return circle;
-}
-
-AbArc *ConstructArc(AbArc *arc)
-{
-	memset(arc, 0, sizeof(*arc));
-	construct_line_entity(arc, KIND_ARC);
-	return arc;
-}
-
-AbPolyline *ConstructPolyline(AbPolyline *poly)
-{
-	memset(poly, 0, sizeof(*poly));
-	construct_line_entity(poly, KIND_POLYLINE);
-	return poly;
-}
-
-AbPolygon *ConstructPolygon(AbPolygon *poly)
-{
-	memset(poly, 0, sizeof(*poly));
-	construct_line_entity(poly, KIND_POLYGON);
-	return poly;
-}
+AbPointEnt *ConstructPointEnt(AbPointEnt *pt) { return construct_entity(pt, sizeof(*pt), KIND_POINT); }
+AbCircle *ConstructCircle(AbCircle *circle) { return construct_line_entity(circle, sizeof(*circle), KIND_CIRCLE); }
+AbArc *ConstructArc(AbArc *arc) { return construct_line_entity(arc, sizeof(*arc), KIND_ARC); }
+AbPolyline *ConstructPolyline(AbPolyline *poly) { return construct_line_entity(poly, sizeof(*poly), KIND_POLYLINE); }
+AbPolygon *ConstructPolygon(AbPolygon *poly) { return construct_line_entity(poly, sizeof(*poly), KIND_POLYGON); }
+AbArrow *ConstructArrow(AbArrow *arrow) { return construct_line_entity(arrow, sizeof(*arrow), KIND_ARROW); }
+AbText *ConstructText(AbText *text) { return construct_entity(text, sizeof(*text), KIND_TEXT); }
 
 AbHatch *ConstructHatch(AbHatch *hatch, AbDrawing *drawing)
 {
-	memset(hatch, 0, sizeof(*hatch));
-	construct_line_entity(hatch, KIND_HATCH);
+	construct_line_entity(hatch, sizeof(*hatch), KIND_HATCH);
 	hatch->Drawing = drawing;
 	return hatch;
-}
-
-AbArrow *ConstructArrow(AbArrow *arrow)
-{
-	memset(arrow, 0, sizeof(*arrow));
-	construct_line_entity(arrow, KIND_ARROW);
-	return arrow;
-}
-
-AbText *ConstructText(AbText *text)
-{
-	memset(text, 0, sizeof(*text));
-	return construct_entity(text, KIND_TEXT);
 }
 
 void SetCircleRadius(AbCircle *circle, double radius) { circle->Radius = radius; }
