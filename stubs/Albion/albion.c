@@ -106,15 +106,22 @@ static void list_add(PtrList *list, void *item)
 	list->Items[list->Count++] = item;
 }
 
-static int list_remove(PtrList *list, void *item)
+static int list_index(PtrList *list, void *item)
 {
 	for (int n = 0; n < list->Count; n++)
-		if (list->Items[n] == item) {
-			memmove(list->Items + n, list->Items + n + 1, (list->Count - n - 1) * sizeof(void *));
-			list->Count--;
-			return 1;
-		}
-	return 0;
+		if (list->Items[n] == item)
+			return n;
+	return -1;
+}
+
+static int list_remove(PtrList *list, void *item)
+{
+	int n = list_index(list, item);
+	if (n < 0)
+		return 0;
+	memmove(list->Items + n, list->Items + n + 1, (list->Count - n - 1) * sizeof(void *));
+	list->Count--;
+	return 1;
 }
 
 /* ---- Value types ---- */
@@ -195,6 +202,12 @@ AbBounds3D *ConstructBounds3D(AbBounds3D *b, double x1, double y1, double z1, do
 	b->x1 = x1; b->y1 = y1; b->z1 = z1;
 	b->x2 = x2; b->y2 = y2; b->z2 = z2;
 	return b;
+}
+
+/* Grows the box to take in the point. */
+static void bounds_fit(AbBounds3D *b, double x, double y, double z)
+{
+	ConstructBounds3D(b, fmin(b->x1, x), fmin(b->y1, y), fmin(b->z1, z), fmax(b->x2, x), fmax(b->y2, y), fmax(b->z2, z));
 }
 
 /* A Date holds seconds since 1970-01-01 UTC; a file time counts 100 ns from 1601-01-01. */
@@ -315,8 +328,8 @@ AbBounds3D *GetEntityBounds(AbEntity *ent, AbBounds3D *b)
 	ConstructBounds3D(b, 0, 0, 0, 0, 0, 0);
 	if (ent->Kind == KIND_LINE) {
 		AbLine *l = (AbLine *)ent;
-		ConstructBounds3D(b, fmin(l->P1.x, l->P2.x), fmin(l->P1.y, l->P2.y), fmin(l->P1.z, l->P2.z),
-			fmax(l->P1.x, l->P2.x), fmax(l->P1.y, l->P2.y), fmax(l->P1.z, l->P2.z));
+		ConstructBounds3D(b, l->P1.x, l->P1.y, l->P1.z, l->P1.x, l->P1.y, l->P1.z);
+		bounds_fit(b, l->P2.x, l->P2.y, l->P2.z);
 	}
 	return b;
 }
@@ -441,10 +454,8 @@ AbEntity *GetSelectedEntity(AbSelection *sel, int index)
 
 void AddToSelection(AbSelection *sel, AbEntity *ent)
 {
-	for (int n = 0; n < sel->Entities.Count; n++)
-		if (sel->Entities.Items[n] == ent)
-			return;
-	list_add(&sel->Entities, ent);
+	if (list_index(&sel->Entities, ent) < 0)
+		list_add(&sel->Entities, ent);
 }
 
 AbDrawing *ConstructDrawing(AbDrawing *drawing)
@@ -492,9 +503,8 @@ void AddEntityToLayer(AbLayer *layer, AbEntity *ent, int isNew)
 {
 	(void)isNew;
 	AbDrawing *drawing = layer->Drawing;
-	for (int n = 0; n < drawing->Entities.Count; n++)
-		if (drawing->Entities.Items[n] == ent)
-			return;
+	if (list_index(&drawing->Entities, ent) >= 0)
+		return;
 	list_add(&drawing->Entities, ent);
 	list_add(&drawing->EntityLayers, layer);
 }
@@ -519,8 +529,8 @@ void SetDrawingBounds(AbDrawing *drawing, AbBounds3D *b, int flags)
 		*r = *b;
 		return;
 	}
-	ConstructBounds3D(r, fmin(r->x1, b->x1), fmin(r->y1, b->y1), fmin(r->z1, b->z1),
-		fmax(r->x2, b->x2), fmax(r->y2, b->y2), fmax(r->z2, b->z2));
+	bounds_fit(r, b->x1, b->y1, b->z1);
+	bounds_fit(r, b->x2, b->y2, b->z2);
 }
 
 void *GetViewportWindow(AbCommandProcessor *proc) { return proc->Viewport; }
