@@ -2,6 +2,7 @@
 // not part of this project. It does the application's part only: makes GisNet's script engine,
 // loads the feature script file named on its command line, runs it and prints the answer or the
 // compile errors, then starts GisScript's app, asks it twice for the shared engine and exits.
+// With --test it runs the engine's script test instead.
 extern alias GisScriptPart;
 using System;
 using System.IO;
@@ -15,11 +16,16 @@ namespace GisHost
 {
 	internal static class Program
 	{
-		// GisHost [--bool] script.vb
+		// GisHost [--bool] script.vb, or GisHost --test
 		private static unsafe int Main(string[] args)
 		{
 			bool asBool = args.Length == 2 && args[0] == "--bool";
 			ScriptEngine* engine = (ScriptEngine*)Module.CreateEngine(null);
+			if (args[0] == "--test")
+			{
+				Module.Test(engine);
+				return 0;
+			}
 			byte[] source = Encoding.UTF8.GetBytes(File.ReadAllText(args[args.Length - 1]) + "\0");
 			bool loaded;
 			fixed (byte* p = source)
