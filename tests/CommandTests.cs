@@ -79,7 +79,7 @@ public class CommandTests
 	}
 
 	[Fact]
-	public void SubCommandResultFollowsItsEnd()
+	public unsafe void SubCommandResultFollowsItsEnd()
 	{
 		Parent parent = new Parent();
 		parent.Drawing = TestHost.NewDrawing();
@@ -94,6 +94,11 @@ public class CommandTests
 		parent.Child = aborted;
 		parent.Do();
 		Assert.False(parent.Result);
+		NativeCommandWrapper native = new NativeCommandWrapper((AbCommand*)Module.@new((uint)sizeof(AbCommand)));
+		native.Cancelled = true;
+		parent.Child = native;
+		parent.Do();
+		Assert.True(native.Native->PredecessorCommand == parent.Drawing.Processor.Native);
 	}
 
 	[Fact]

@@ -59,7 +59,7 @@ namespace Welvavio.Commands
 				clw.Native->PredecessorDrawing = Drawing.Native;
 				clw.Native->FinishRequested = 0;
 				clw.Native->ExplicitInputRequired = (requireExplicitInput ? 1 : 0);
-				clw.Native->PredecessorCommand = Drawing.Native + 424;
+				clw.Native->PredecessorCommand = (byte*)(Drawing.Native) + 424;
 			}
 			com.Drawing = Drawing;
 			// SubCommand is set only while com runs, so input events and Cancel or Finish reach it

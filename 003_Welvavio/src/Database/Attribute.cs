@@ -259,8 +259,7 @@ namespace Welvavio.Database
 				}
 				case FieldType.String:
 				{
-					// A null vString makes this throw.
-					return vString.GetHashCode();
+					return (vString == null ? 0 : vString.GetHashCode());
 				}
 				case FieldType.Date:
 				{
