@@ -16,6 +16,8 @@ namespace AbScript
 			QuickScript qs = new QuickScript(c.Drawing);
 
 			qs.ShowDialog(c.Drawing.GetTopWindow());
+			// A closed dialog is only hidden, so its window handles stay until it is disposed.
+			qs.Dispose();
 		}
 
 

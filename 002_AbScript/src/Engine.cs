@@ -75,6 +75,9 @@ namespace AbScript
 
 		public void Dispose()
 		{
+			if (IntEngine != null)
+				IntEngine.Close();
+			IntEngine = null;
 		}
 #endregion // construction
 
@@ -102,6 +105,9 @@ namespace AbScript
 		{
 			Lang = lang;
 
+			// The last call's VSA engine is closed before a new one takes its place.
+			if (IntEngine != null)
+				IntEngine.Close();
 			if (Lang == Language.JScript)
 				IntEngine = new Microsoft.JScript.Vsa.VsaEngine();
 			else if (Lang == Language.VBScript)

@@ -79,6 +79,16 @@ namespace Microsoft.Vsa
 			IsRunning = false;
 		}
 
+		/// <summary>
+		/// Stops the engine and lets go of its items and its site.
+		/// </summary>
+		public void Close()
+		{
+			Reset();
+			items = new VsaItems();
+			Site = null;
+		}
+
 		internal IEnumerable<VsaItem> ItemsOfType(VsaItemType itemType)
 		{
 			foreach (VsaItem item in items.List)

@@ -73,5 +73,6 @@ namespace Microsoft.Vsa
 		bool Compile();
 		void Run();
 		void Reset();
+		void Close();
 	}
 }
