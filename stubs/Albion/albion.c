@@ -2,7 +2,7 @@
  * Stand-in for the native Albion CAD engine (also called Syvenia), which is not part of this
  * project. It keeps drawings, layers, entities, selections, commands and the registered command
  * names in one low-memory arena and answers from them, so that the managed parts can run.
- * Layouts follow the managed declarations (003_Welvavio/src/Native.cs) and the fixed offsets the
+ * Layouts follow the managed declarations (Welvavio/src/Native.cs) and the fixed offsets the
  * managed code reads.
  */
 #define _GNU_SOURCE

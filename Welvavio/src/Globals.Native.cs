@@ -1,35 +1,10 @@
-using VecLib;
-using Microsoft.VisualC;
-using System.Drawing.Imaging;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
 using Welvavio.Commands;
 
 namespace Welvavio
 {
-	/// <summary>
-	/// Holds the process-wide drawing factory used by controls.
-	/// </summary>
-	public class Globals
+	public partial class Globals
 	{
-		public DrawingFactory mDrawingFactory;
-		
-		public Globals()
-		{
-			mDrawingFactory = new DrawingFactory();
-		}
-		
-		public static void Hello()
-		{
-			MessageBox.Show("Hello fokker");
-		}
-		
-		public Drawing[] GetDrawings()
-		{
-			return mDrawingFactory.GetDrawings();
-		}
-		
 		/// <summary>
 		/// AlbionNet's own app object, made on first use; its Globals handle is allocated before
 		/// EnsureGlobals fills it.
