@@ -8,7 +8,7 @@ using Xunit;
 using GisNetPart::GisNet;
 using GisModule = GisNetPart::Module;
 using ScriptModule = GisScriptPart::Module;
-using l = GisNetPart::l;
+using NativeString = GisNetPart::NativeString;
 
 public unsafe class GisTests
 {
@@ -18,11 +18,11 @@ public unsafe class GisTests
 		"\tPublic Overrides Function MainBool(ByVal state As GisNet.FeatureScriptState) As Boolean\n" +
 		"\t\tReturn state.MainRecord = 7\n\tEnd Function\nEnd Class\n";
 
-	static l* Str(string s)
+	static NativeString* Str(string s)
 	{
 		byte[] bytes = Encoding.UTF8.GetBytes(s + "\0");
 		fixed (byte* p = bytes)
-			return GisModule.AssignString((l*)GisModule.@new(12), (sbyte*)p);
+			return GisModule.AssignString((NativeString*)GisModule.@new(12), (sbyte*)p);
 	}
 
 	static ScriptEngine* NewEngine()
@@ -58,7 +58,7 @@ public unsafe class GisTests
 	[Fact]
 	public void FindTriesEveryStartUpToTheLastFit()
 	{
-		l* str = Str("abcdefghij");
+		NativeString* str = Str("abcdefghij");
 		Assert.Equal(-1, GisModule.Find(str, Str(""), 0));
 		Assert.Equal(7, GisModule.Find(str, Str("hij"), 0));
 		Assert.Equal(7, GisModule.Find(str, Str("hij"), 7));

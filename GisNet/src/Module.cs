@@ -127,50 +127,50 @@ internal partial class Module
     public static extern unsafe void free(void* p0);
 
     /// <summary>
-    /// Allocates 48 bytes of native memory and runs tj on it. If tj throws, flag1 stays false and
-    /// the finally block frees the block, so a failed construction does not leak. A failed
-    /// allocation returns a null engine.
+    /// Allocates a ScriptEngine in native memory and runs EngineConstruct on it. If that throws,
+    /// constructed stays false and the finally block frees the block, so a failed construction
+    /// does not leak. A failed allocation returns a null engine.
     /// </summary>
-    public static unsafe AbGis.Script.IScriptEngine* CreateEngine(ScriptProvider* a)
+    public static unsafe AbGis.Script.IScriptEngine* CreateEngine(ScriptProvider* provider)
     {
-        ScriptEngine* engine = (ScriptEngine*)Module.@new(48U);
-        global::System.Boolean flag1 = false;
-        ScriptEngine* ptr;
+        ScriptEngine* block = (ScriptEngine*)@new((uint)sizeof(ScriptEngine));
+        bool constructed = false;
+        ScriptEngine* engine;
         try {
-            if (engine != null)
+            if (block != null)
             {
-                ptr = tj(engine);
-                flag1 = true;
+                engine = EngineConstruct(block);
+                constructed = true;
             }
             else
             {
-                ptr = (ScriptEngine*)0;
-                flag1 = true;
+                engine = null;
+                constructed = true;
             }
         }
         finally {
-            if (!flag1) {
-                Module.delete((void*)engine);
+            if (!constructed) {
+                delete(block);
             }
         }
-        return (AbGis.Script.IScriptEngine*)ptr;
+        return (AbGis.Script.IScriptEngine*)engine;
     }
 
-    public static unsafe void DestroyString(l* a)
+    public static unsafe void DestroyString(NativeString* str)
     {
         // The first 4-byte field of the string holds its buffer pointer, and that buffer is what
         // gets released.
-        Module.FreeBuffer((void*)(*((int*)a)));
+        FreeBuffer((void*)*(int*)str);
     }
 
-    public static unsafe void DestroyXString(XStringA* a)
+    public static unsafe void DestroyXString(XStringA* str)
     {
-        Module.FreeBuffer((void*)(*((int*)a)));
+        FreeBuffer((void*)*(int*)str);
     }
 
     /// <summary>
-    /// The three 4-byte fields are zeroed before sx runs, so sx starts from an empty 12-byte string
-    /// and not from leftover memory.
+    /// The three 4-byte fields are zeroed before CopyString runs, so it starts from an empty
+    /// 12-byte string and not from leftover memory.
     /// </summary>
     [SpecialName]
     public static unsafe XStringA* CopyXString(XStringA* ret, XStringA* s)
@@ -178,45 +178,46 @@ internal partial class Module
         *((int*)ret) = 0;
         *((int*)((byte*)ret + 4)) = 0;
         *((int*)((byte*)ret + 8)) = 0;
-        sx((l*)ret, (l*)s);
+        CopyString((NativeString*)ret, (NativeString*)s);
         return ret;
     }
 
-    public static unsafe void DestroyApp(CGisNetApp* a)
+    public static unsafe void DestroyApp(CGisNetApp* app)
     {
-        Module.WinAppDestruct((CWinApp*)a);
+        WinAppDestruct((CWinApp*)app);
     }
 
-    public static unsafe int InitInstance(CGisNetApp* a)
+    public static unsafe int InitInstance(CGisNetApp* app)
     {
         // The result of the base InitInstance is ignored, and 1 is always returned, so startup is
         // always reported as successful.
-        Module.WinAppInitInstance((CWinApp*)a);
+        WinAppInitInstance((CWinApp*)app);
         return 1;
     }
 
-    public static unsafe void Dump(CObject* a, CDumpContext* dc) {}
+    public static unsafe void Dump(CObject* obj, CDumpContext* dc) {}
 
-    public static unsafe void AssertValid(CObject* a)
+    public static unsafe void AssertValid(CObject* obj)
     {
     }
 
-    public static unsafe void Serialize(CObject* a, CArchive* ar) {}
+    public static unsafe void Serialize(CObject* obj, CArchive* ar) {}
 
-    public static unsafe void DestroyErrorList(ck* a)
+    public static unsafe void DestroyErrorList(ErrorList* errors)
     {
         // A null buffer pointer means the list never allocated, so there is nothing to free.
-        uint thisPtr = (uint)(*((int*)a));
-        if (thisPtr != 0U)
+        uint buffer = (uint)*(int*)errors;
+        if (buffer != 0U)
         {
-            Module.FreeBuffer((void*)thisPtr);
+            FreeBuffer((void*)buffer);
         }
     }
 
-    public static unsafe void GetErrors(ScriptEngine* a, ck* errors)
+    public static unsafe void GetErrors(ScriptEngine* engine, ErrorList* errors)
     {
-        // The engine keeps its error vector at offset 36, and ut copies it into the caller's list.
-        ut((pvoidvect*)errors, (pvoidvect*)((byte*)a + 36));
+        // The engine keeps its error vector at offset 36, and AssignErrors copies it into the
+        // caller's list.
+        AssignErrors((pvoidvect*)errors, (pvoidvect*)((byte*)engine + 36));
     }
 
     /// <summary>
@@ -225,19 +226,16 @@ internal partial class Module
     /// passed to it. Returns false without running anything when the offset 12 target is gone.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool Run(ScriptEngine* a)
+    public static unsafe bool Run(ScriptEngine* engine)
     {
-        IntPtr js;
-        System.Runtime.InteropServices.GCHandle gCHandle1 = (System.Runtime.InteropServices.GCHandle)(js = new IntPtr(*((int*)((byte*)a + 12))));
+        GCHandle script = (GCHandle)new IntPtr(*((int*)((byte*)engine + 12)));
         // A handle whose target is null means no compiled script is loaded.
-        if (gCHandle1.Target == null) {
+        if (script.Target == null) {
             return false;
         }
-        IntPtr ksPtr;
-        System.Runtime.InteropServices.GCHandle gCHandle2 = (System.Runtime.InteropServices.GCHandle)(ksPtr = new IntPtr(*((int*)((byte*)a + 28))));
-        IntPtr valuePtr;
-        System.Runtime.InteropServices.GCHandle gCHandle3 = (System.Runtime.InteropServices.GCHandle)(valuePtr = new IntPtr(*((int*)((byte*)a + 24))));
-        ((FeatureScript)gCHandle3.Target).Main((FeatureScriptState)gCHandle2.Target);
+        GCHandle state = (GCHandle)new IntPtr(*((int*)((byte*)engine + 28)));
+        GCHandle feature = (GCHandle)new IntPtr(*((int*)((byte*)engine + 24)));
+        ((FeatureScript)feature.Target).Main((FeatureScriptState)state.Target);
         return true;
     }
 
@@ -246,23 +244,19 @@ internal partial class Module
     /// boolResult. boolResult is left untouched when false is returned.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool Run(ScriptEngine* a, System.Boolean* boolResult)
+    public static unsafe bool Run(ScriptEngine* engine, bool* boolResult)
     {
-        IntPtr js;
-        System.Runtime.InteropServices.GCHandle target = (System.Runtime.InteropServices.GCHandle)(js = new IntPtr(*((int*)((byte*)a + 12))));
-        if (target.Target == null) {
+        GCHandle script = (GCHandle)new IntPtr(*((int*)((byte*)engine + 12)));
+        if (script.Target == null) {
             return false;
         }
-        IntPtr ksPtr;
-        System.Runtime.InteropServices.GCHandle gCHandle1 = (System.Runtime.InteropServices.GCHandle)(ksPtr = new IntPtr(*((int*)((byte*)a + 28))));
-        IntPtr valuePtr;
-        System.Runtime.InteropServices.GCHandle gCHandle2 = (System.Runtime.InteropServices.GCHandle)(valuePtr = new IntPtr(*((int*)((byte*)a + 24))));
-        global::System.Object obj = gCHandle2.Target;
-        *boolResult = ((FeatureScript)obj).MainBool((FeatureScriptState)gCHandle1.Target);
+        GCHandle state = (GCHandle)new IntPtr(*((int*)((byte*)engine + 28)));
+        GCHandle feature = (GCHandle)new IntPtr(*((int*)((byte*)engine + 24)));
+        *boolResult = ((FeatureScript)feature.Target).MainBool((FeatureScriptState)state.Target);
         return true;
     }
 
-    public static unsafe void Test(ScriptEngine* a)
+    public static unsafe void Test(ScriptEngine* scriptEngine)
     {
         AbScript.Engine engine = new AbScript.Engine();
         engine.Script = "MessageBox.Show( \"2 ^ 14 = \" + Math.pow( 2, 14 ) );";
@@ -274,36 +268,32 @@ internal partial class Module
     /// Frees the GCHandle stored in the first field and zeroes that field, so a second free sees a
     /// zero handle and not a stale one.
     /// </summary>
-    public static unsafe void FreeHandle(de* a)
+    public static unsafe void FreeHandle(de* root)
     {
-        IntPtr gCHandlePtr;
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)(gCHandlePtr = new IntPtr(*((int*)a)));
-        gCHandle.Free();
-        *((int*)a) = 0;
+        GCHandle handle = (GCHandle)new IntPtr(*((int*)root));
+        handle.Free();
+        *((int*)root) = 0;
     }
 
-    public static unsafe void FreeHandle(df* a)
+    public static unsafe void FreeHandle(df* root)
     {
-        IntPtr gCHandlePtr;
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)(gCHandlePtr = new IntPtr(*((int*)a)));
-        gCHandle.Free();
-        *((int*)a) = 0;
+        GCHandle handle = (GCHandle)new IntPtr(*((int*)root));
+        handle.Free();
+        *((int*)root) = 0;
     }
 
-    public static unsafe void FreeHandle(dg* a)
+    public static unsafe void FreeHandle(dg* root)
     {
-        IntPtr gCHandlePtr;
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)(gCHandlePtr = new IntPtr(*((int*)a)));
-        gCHandle.Free();
-        *((int*)a) = 0;
+        GCHandle handle = (GCHandle)new IntPtr(*((int*)root));
+        handle.Free();
+        *((int*)root) = 0;
     }
 
-    public static unsafe void FreeHandle(dh* a)
+    public static unsafe void FreeHandle(dh* root)
     {
-        IntPtr gCHandlePtr;
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)(gCHandlePtr = new IntPtr(*((int*)a)));
-        gCHandle.Free();
-        *((int*)a) = 0;
+        GCHandle handle = (GCHandle)new IntPtr(*((int*)root));
+        handle.Free();
+        *((int*)root) = 0;
     }
 
     /// <summary>
@@ -312,34 +302,34 @@ internal partial class Module
     /// last start position checked is len(str) - len(search). For example, with lengths 10 and 3,
     /// the positions tried are start through 7.
     /// </summary>
-    public static unsafe global::System.Int32 Find(l* str, l* strSearch, global::System.Int32 start)
+    public static unsafe int Find(NativeString* str, NativeString* strSearch, int start)
     {
-        global::System.Int32 num2;
-        global::System.Int32 num = *((int*)((byte*)strSearch + 4));
-        if (num != 0)
+        int pos;
+        int searchLength = *((int*)((byte*)strSearch + 4));
+        if (searchLength != 0)
         {
-            sbyte* thisPtr = (sbyte*)(*((int*)str));
-            if (thisPtr != null)
+            sbyte* chars = (sbyte*)(*((int*)str));
+            if (chars != null)
             {
-                num2 = start;
-                global::System.Int32 num3 = *((int*)((byte*)str + 4)) - num + 1;
-                if (start < num3)
+                pos = start;
+                int end = *((int*)((byte*)str + 4)) - searchLength + 1;
+                if (start < end)
                 {
                     sbyte* searchChars = (sbyte*)(*((int*)strSearch));
                     do
                     {
-                        if (CompareChars(searchChars, thisPtr + num2, num))
+                        if (CompareChars(searchChars, chars + pos, searchLength))
                         {
-                            return num2;
+                            return pos;
                         }
-                        num2++;
+                        pos++;
                     }
-                    while (num2 < num3);
+                    while (pos < end);
                 }
-                return (global::System.Int32)(-1);
+                return -1;
             }
         }
-        return (global::System.Int32)(-1);
+        return -1;
     }
 
     /// <summary>
@@ -348,7 +338,7 @@ internal partial class Module
     /// strings go on.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe System.Boolean CompareChars(sbyte* s1, sbyte* s2, System.Int32 maxchars)
+    public static unsafe bool CompareChars(sbyte* s1, sbyte* s2, int maxchars)
     {
         if (maxchars == 0)
         {
@@ -356,23 +346,22 @@ internal partial class Module
         }
         if (maxchars == -1)
         {
-            maxchars = global::System.Int32.MaxValue;
+            maxchars = int.MaxValue;
         }
-        global::System.Int32 i;
-        i = 0;
+        int i = 0;
         sbyte* str = s1;
         if (*str != 0)
         {
             // ptr holds the offset from s1 to s2, so adding it to str reads s2 at the same index.
-            sbyte* ptr = (sbyte*)((System.Int32)s2 - (System.Int32)s1);
+            sbyte* ptr = (sbyte*)((int)s2 - (int)s1);
             while (true)
             {
-                sbyte thisPtr = *((sbyte*)((System.Int32)ptr + (System.Int32)str));
-                if (thisPtr == 0)
+                sbyte ch2 = *((sbyte*)((int)ptr + (int)str));
+                if (ch2 == 0)
                 {
                     break;
                 }
-                if (*str != thisPtr)
+                if (*str != ch2)
                 {
                     return false;
                 }
@@ -404,19 +393,19 @@ internal partial class Module
     }
 
     [SpecialName]
-    public static unsafe XStringA* CopyXString(XStringA* ret, l* s)
+    public static unsafe XStringA* CopyXString(XStringA* ret, NativeString* s)
     {
         *((int*)ret) = 0;
         *((int*)((byte*)ret + 4)) = 0;
         *((int*)((byte*)ret + 8)) = 0;
-        sx((l*)ret, s);
+        CopyString((NativeString*)ret, s);
         return ret;
     }
 
     [SpecialName]
-    public static unsafe l* AssignString(l* a, sbyte* s)
+    public static unsafe NativeString* AssignString(NativeString* str, sbyte* s)
     {
-        ul(a, s);
-        return a;
+        AssignChars(str, s);
+        return str;
     }
 }

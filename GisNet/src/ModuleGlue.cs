@@ -8,23 +8,23 @@ internal partial class Module
     /// ScriptEngine's constructor: the engine base, then handles with no target yet for the
     /// compiled script, the FeatureScript and its state, and an empty error vector.
     /// </summary>
-    public static unsafe ScriptEngine* tj(ScriptEngine* a)
+    public static unsafe ScriptEngine* EngineConstruct(ScriptEngine* engine)
     {
-        ScriptEngineConstruct((AbGis.Script.IScriptEngine*)a);
-        a->Script = (int)GCHandle.ToIntPtr(GCHandle.Alloc(null));
-        a->Feature = (int)GCHandle.ToIntPtr(GCHandle.Alloc(null));
-        a->State = (int)GCHandle.ToIntPtr(GCHandle.Alloc(null));
-        a->Errors.Buffer = 0;
-        a->Errors.Count = 0;
-        a->Errors.Capacity = 0;
-        return a;
+        ScriptEngineConstruct((AbGis.Script.IScriptEngine*)engine);
+        engine->Script = (int)GCHandle.ToIntPtr(GCHandle.Alloc(null));
+        engine->Feature = (int)GCHandle.ToIntPtr(GCHandle.Alloc(null));
+        engine->State = (int)GCHandle.ToIntPtr(GCHandle.Alloc(null));
+        engine->Errors.Buffer = 0;
+        engine->Errors.Count = 0;
+        engine->Errors.Capacity = 0;
+        return engine;
     }
 
     /// <summary>
     /// Assigns the error vector from to target; the errors themselves stay the engine's, the
     /// target gets its own buffer of pointers to them.
     /// </summary>
-    public static unsafe void ut(pvoidvect* target, pvoidvect* from)
+    public static unsafe void AssignErrors(pvoidvect* target, pvoidvect* from)
     {
         if (target->Buffer != 0)
         {
@@ -44,7 +44,7 @@ internal partial class Module
     /// Copies the source string into a target that the caller zeroed; the copy gets its own
     /// buffer, so DestroyString on either leaves the other intact.
     /// </summary>
-    public static unsafe void sx(l* target, l* source)
+    public static unsafe void CopyString(NativeString* target, NativeString* source)
     {
         if (source->Buffer == 0)
         {
@@ -63,25 +63,25 @@ internal partial class Module
     /// <summary>
     /// Assigns a NUL-terminated string: the old buffer goes, the text gets a new one.
     /// </summary>
-    public static unsafe void ul(l* a, sbyte* s)
+    public static unsafe void AssignChars(NativeString* str, sbyte* s)
     {
         int length = 0;
         while (s[length] != 0)
         {
             length++;
         }
-        if (a->Buffer != 0)
+        if (str->Buffer != 0)
         {
-            FreeBuffer((void*)a->Buffer);
+            FreeBuffer((void*)str->Buffer);
         }
         sbyte* buffer = (sbyte*)@new((uint)length + 1u);
         for (int n = 0; n <= length; n++)
         {
             buffer[n] = s[n];
         }
-        a->Buffer = (int)buffer;
-        a->Length = length;
-        a->Capacity = length + 1;
+        str->Buffer = (int)buffer;
+        str->Length = length;
+        str->Capacity = length + 1;
     }
 
     /// <summary>
@@ -91,16 +91,16 @@ internal partial class Module
     /// GetErrors copies. Returns false, and loads nothing, when the script does not compile.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool LoadScript(ScriptEngine* a, sbyte* source)
+    public static unsafe bool LoadScript(ScriptEngine* scriptEngine, sbyte* source)
     {
         AbScript.Engine engine = new AbScript.Engine();
         engine.Script = new string(source);
         engine.AddAssemblyReference(typeof(FeatureScript).Assembly.Location);
         bool compiled = engine.Compile(AbScript.Language.VBScript, new string[0]);
 
-        if (a->Errors.Buffer != 0)
+        if (scriptEngine->Errors.Buffer != 0)
         {
-            FreeBuffer((void*)a->Errors.Buffer);
+            FreeBuffer((void*)scriptEngine->Errors.Buffer);
         }
         int* items = (int*)@new((uint)engine.Errors.Count * 4u);
         for (int n = 0; n < engine.Errors.Count; n++)
@@ -114,13 +114,13 @@ internal partial class Module
             byte[] text = System.Text.Encoding.UTF8.GetBytes(error.Description + "\0");
             fixed (byte* p = text)
             {
-                ul(&e->Description, (sbyte*)p);
+                AssignChars(&e->Description, (sbyte*)p);
             }
             items[n] = (int)e;
         }
-        a->Errors.Buffer = (int)items;
-        a->Errors.Count = engine.Errors.Count;
-        a->Errors.Capacity = engine.Errors.Count;
+        scriptEngine->Errors.Buffer = (int)items;
+        scriptEngine->Errors.Count = engine.Errors.Count;
+        scriptEngine->Errors.Capacity = engine.Errors.Count;
         if (!compiled)
         {
             return false;
@@ -133,11 +133,11 @@ internal partial class Module
         {
             throw new Exception("Script does not export a class derived from " + typeof(FeatureScript).FullName);
         }
-        GCHandle feature = GCHandle.FromIntPtr(new IntPtr(a->Feature));
+        GCHandle feature = GCHandle.FromIntPtr(new IntPtr(scriptEngine->Feature));
         feature.Target = Activator.CreateInstance(type);
-        GCHandle state = GCHandle.FromIntPtr(new IntPtr(a->State));
+        GCHandle state = GCHandle.FromIntPtr(new IntPtr(scriptEngine->State));
         state.Target = new FeatureScriptState();
-        GCHandle script = GCHandle.FromIntPtr(new IntPtr(a->Script));
+        GCHandle script = GCHandle.FromIntPtr(new IntPtr(scriptEngine->Script));
         script.Target = engine;
         return true;
     }

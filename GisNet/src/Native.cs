@@ -5,11 +5,11 @@ using System.Runtime.InteropServices;
 // C# reads, writes or allocates it; those fields follow stubs/Albion/albion.c in order and type.
 
 // A native string: an arena buffer pointer, the length and the capacity, each 32 bits.
-public struct l { public int Buffer, Length, Capacity; }
+public struct NativeString { public int Buffer, Length, Capacity; }
 
 // Vectors of pointers (the engine's compile errors): an arena buffer, the count and the capacity.
 public struct pvoidvect { public int Buffer, Count, Capacity; }
-public struct ck { public int Buffer, Count, Capacity; }
+public struct ErrorList { public int Buffer, Count, Capacity; }
 
 // GCHandle slots the code reads through int pointers only.
 public struct de { }
@@ -25,7 +25,7 @@ namespace AbGis.Script
 	public struct IScriptEngine { }
 
 	// One compile error as the engine reports it, after AbScript.CompileError.
-	public struct CompileError { public int Severity, Line, ColumnStart, ColumnEnd; public l Description; }
+	public struct CompileError { public int Severity, Line, ColumnStart, ColumnEnd; public NativeString Description; }
 }
 
 namespace Albion.Database

@@ -73,7 +73,7 @@ internal unsafe partial class Module
     [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     [SpecialName]
-    public static extern unsafe GisScript.Engine* mt(GisScript.Engine* engine);
+    public static extern unsafe GisScript.Engine* ConstructEngine(GisScript.Engine* engine);
 
     [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -83,38 +83,38 @@ internal unsafe partial class Module
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void __crt_dll_terminate();
 
-    public static unsafe void ReleaseEngine(GisScript.Engine* ar)
+    public static unsafe void ReleaseEngine(GisScript.Engine* engine)
     {
     }
 
-    public static unsafe void DestroyApp(CGisScriptApp* ar)
+    public static unsafe void DestroyApp(CGisScriptApp* app)
     {
         // Tears down through the CWinApp base, so the application object is treated as starting
         // with a CWinApp.
-        DestroyWinApp((CWinApp*)ar);
+        DestroyWinApp((CWinApp*)app);
     }
 
-    public static unsafe int ExitInstance(CGisScriptApp* ar)
+    public static unsafe int ExitInstance(CGisScriptApp* app)
     {
         // The base exit code is discarded and 1 is always returned.
-        WinAppExitInstance((CWinApp*)ar);
+        WinAppExitInstance((CWinApp*)app);
         return 1;
     }
 
-    public static unsafe int InitInstance(CGisScriptApp* ar)
+    public static unsafe int InitInstance(CGisScriptApp* app)
     {
-        return WinAppInitInstance((CWinApp*)ar);
+        return WinAppInitInstance((CWinApp*)app);
     }
 
-    public static unsafe void Dump(CObject* ar, CDumpContext* dc)
-    {
-    }
-
-    public static unsafe void AssertValid(CObject* ar)
+    public static unsafe void Dump(CObject* obj, CDumpContext* dc)
     {
     }
 
-    public static unsafe void Serialize(CObject* @as, CArchive* ar)
+    public static unsafe void AssertValid(CObject* obj)
+    {
+    }
+
+    public static unsafe void Serialize(CObject* obj, CArchive* ar)
     {
     }
 
@@ -135,44 +135,44 @@ internal unsafe partial class Module
     /// created" flag and the engine pointer is stored at offset 0. The check and the stores are not
     /// atomic, so concurrent first calls can each build an engine.
     /// </summary>
-    public static unsafe void EnsureEngine(GisScript.ScriptGlobals* ar)
+    public static unsafe void EnsureEngine(GisScript.ScriptGlobals* globals)
     {
-        if (*((byte*)ar + 4) == 0)
+        if (*((byte*)globals + 4) == 0)
         {
-            nj(ar);
+            nj(globals);
             // Allocates the four-byte engine block before construction. A null result is not an
             // error: the stored engine pointer is then null and the flag is still set, so creation
             // is never retried.
-            GisScript.Engine* @as = (GisScript.Engine*)@new(4u);
+            GisScript.Engine* block = (GisScript.Engine*)@new((uint)sizeof(GisScript.Engine));
             bool constructed = false;
             GisScript.Engine* engine;
             try
             {
-                if (@as != null)
+                if (block != null)
                 {
-                    engine = mt(@as);
+                    engine = ConstructEngine(block);
                 }
                 else
                 {
                     engine = null;
                 }
 
-                // Reached only if mt returns normally, so the finally block can tell a completed
-                // construction from one that threw.
+                // Reached only if ConstructEngine returns normally, so the finally block can tell a
+                // completed construction from one that threw.
                 constructed = true;
             }
             finally
             {
                 if (!constructed)
                 {
-                    // Frees the raw block only when mt threw. The exception keeps propagating, the
-                    // pointer and flag stay unset, and the next call tries again.
-                    delete((void*)@as);
+                    // Frees the raw block only when ConstructEngine threw. The exception keeps
+                    // propagating, the pointer and flag stay unset, and the next call tries again.
+                    delete(block);
                 }
             }
 
-            *((GisScript.Engine**)ar) = engine;
-            *((sbyte*)ar + 4) = 1;
+            *((GisScript.Engine**)globals) = engine;
+            *((sbyte*)globals + 4) = 1;
         }
     }
 }

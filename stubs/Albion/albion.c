@@ -918,7 +918,7 @@ int SaveBitmap(Bitmap *bmp, GUID *encoder, DiskFile *file, float quality)
 /* GisNet's ScriptEngine and GisScript's Engine start with these bases. */
 typedef struct { int VTable; } IScriptEngine;
 typedef struct { int VTable; } IScript;
-/* GisNet names the description string l; it is laid out as an XStringA. */
+/* GisNet names the description string NativeString; it is laid out as an XStringA. */
 typedef struct { int Severity, Line, ColumnStart, ColumnEnd; XStringA Description; } CompileError;
 
 void __crt_dll_initialize(void);
@@ -942,7 +942,7 @@ IScript *ConstructScript(IScript *script)
 }
 
 /* GisScript.Engine's constructor: the script base is all of it. */
-IScript *mt(IScript *engine) { return ConstructScript(engine); }
+IScript *ConstructEngine(IScript *engine) { return ConstructScript(engine); }
 
 /* What EnsureEngine runs before it builds the engine: the runtime start of the script DLL. */
 void nj(void *globals)

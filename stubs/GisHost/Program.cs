@@ -31,7 +31,7 @@ namespace GisHost
 			fixed (byte* p = source)
 				loaded = Module.LoadScript(engine, (sbyte*)p);
 
-			ck* errors = (ck*)Module.@new((uint)sizeof(ck));
+			ErrorList* errors = (ErrorList*)Module.@new((uint)sizeof(ErrorList));
 			Module.GetErrors(engine, errors);
 			for (int n = 0; n < errors->Count; n++)
 			{
