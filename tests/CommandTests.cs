@@ -40,12 +40,12 @@ public class CommandTests
 		CAbNetApp* app = (CAbNetApp*)Module.@new((uint)sizeof(CAbNetApp));
 		app->GlobalsHandle = GCHandle.ToIntPtr(GCHandle.Alloc(null)).ToInt32();
 		Module.EnsureGlobals(app);
-		Globals first = Module.GetGlobals((bs*)&app->GlobalsHandle);
+		Globals first = Module.GetGlobals((GlobalsRoot*)&app->GlobalsHandle);
 		Module.EnsureGlobals(app);
-		Assert.Same(first, Module.GetGlobals((bs*)&app->GlobalsHandle));
-		Module.FreeGlobalsHandle((bs*)&app->GlobalsHandle);
+		Assert.Same(first, Module.GetGlobals((GlobalsRoot*)&app->GlobalsHandle));
+		Module.FreeGlobalsHandle((GlobalsRoot*)&app->GlobalsHandle);
 		Assert.Equal(0, app->GlobalsHandle);
-		Assert.Throws<InvalidOperationException>(() => Module.GetGlobals((bs*)&app->GlobalsHandle));
+		Assert.Throws<InvalidOperationException>(() => Module.GetGlobals((GlobalsRoot*)&app->GlobalsHandle));
 	}
 
 	[Fact]
@@ -125,7 +125,7 @@ public class CommandTests
 		Module.CommandFinish(wrapper, true);
 		Module.CommandCancel(wrapper);
 		Assert.Equal("do;enter;finish;cancel;", probe.Log);
-		Module.FreeCommandHandle((br*)((byte*)wrapper + 108));
+		Module.FreeCommandHandle((CommandRoot*)((byte*)wrapper + 108));
 		Assert.Throws<InvalidOperationException>(() => Module.CommandDo(wrapper));
 	}
 }

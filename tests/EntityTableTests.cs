@@ -24,7 +24,7 @@ public unsafe class EntityTableTests
 		AbPolyline* poly = Module.ConstructPolyline(New<AbPolyline>());
 		for (int n = 1; n <= 4; n++)
 		{
-			d pt = new d { x = n };
+			AbPoint3D pt = new AbPoint3D { x = n };
 			Module.AddPolylineVertex(poly, &pt);
 		}
 		void*[] made = { Module.ConstructPointEnt(New<AbPointEnt>()), Module.ConstructCircle(New<AbCircle>()), Module.ConstructArc(New<AbArc>()), poly,

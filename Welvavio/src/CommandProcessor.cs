@@ -49,7 +49,7 @@ namespace Welvavio
 			}
 			finally
 			{
-				Module.FreeCommandHandle((br*)((byte*)wrapper + 108));
+				Module.FreeCommandHandle((CommandRoot*)((byte*)wrapper + 108));
 				Module.DestroyCommand((AbCommand*)wrapper);
 				Module.delete(wrapper);
 			}

@@ -24,15 +24,15 @@ namespace Welvavio
 		
 		public unsafe Drawing GetDrawing(AbDrawing* pd)
 		{
-			AbDrawing* ptr = (AbDrawing*)((byte*)(pd) + 1992);
+			long* key = (long*)((byte*)(pd) + 1992);
 			// The key is read again from native memory for each lookup, so it must not change
 			// while the drawing is alive.
-			if (Table.Contains(*(long*)ptr))
+			if (Table.Contains(*key))
 			{
-				return (Drawing)Table[*(long*)ptr];
+				return (Drawing)Table[*key];
 			}
 			Drawing ret = new Drawing(pd);
-			Table.Add(*(long*)ptr, ret);
+			Table.Add(*key, ret);
 			return ret;
 		}
 		
@@ -45,11 +45,11 @@ namespace Welvavio
 		
 		public unsafe void DrawingDestroyed(AbDrawing* pd)
 		{
-			AbDrawing* ptr = (AbDrawing*)((byte*)(pd) + 1992);
-			if (Table.Contains(*(long*)ptr))
+			long* key = (long*)((byte*)(pd) + 1992);
+			if (Table.Contains(*key))
 			{
 				// Only the map entry is removed; the Drawing wrapper is not disposed here.
-				Table.Remove(*(long*)ptr);
+				Table.Remove(*key);
 			}
 		}
 		
@@ -58,9 +58,8 @@ namespace Welvavio
 		/// </summary>
 		public Drawing[] GetDrawings()
 		{
-			Drawing[] ret;
 			ICollection values = Table.Values;
-			ret = new Drawing[values.Count];
+			Drawing[] ret = new Drawing[values.Count];
 			values.CopyTo(ret, 0);
 			return ret;
 		}

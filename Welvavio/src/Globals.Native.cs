@@ -25,7 +25,7 @@ namespace Welvavio
 				App = app;
 			}
 			Module.EnsureGlobals(App);
-			return Module.GetGlobals((bs*)((byte*)App + 168));
+			return Module.GetGlobals((GlobalsRoot*)((byte*)App + 168));
 		}
 		
 		/// <summary>

@@ -102,7 +102,7 @@ internal partial class Module
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetCircleRadius(AbCircle* p0, double p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe d* GetCircleCenter(AbCircle* p0, d* p1);
+    public static extern unsafe AbPoint3D* GetCircleCenter(AbCircle* p0, AbPoint3D* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyCircle(AbCircle* p0);
     [DllImport("Albion")]
@@ -115,7 +115,7 @@ internal partial class Module
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetArcRadius(AbArc* p0, double p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe d* GetArcCenter(AbArc* p0, d* p1);
+    public static extern unsafe AbPoint3D* GetArcCenter(AbArc* p0, AbPoint3D* p1);
     [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe float GetArcStartAngle(AbArc* p0);
@@ -146,7 +146,7 @@ internal partial class Module
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetPolylineClosed(AbPolyline* p0, bool p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe d* GetPolylineVertex(AbPolyline* p0, d* p1, int p2);
+    public static extern unsafe AbPoint3D* GetPolylineVertex(AbPolyline* p0, AbPoint3D* p1, int p2);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetPolylineSize(AbPolyline* p0, int p1, int p2);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -157,7 +157,7 @@ internal partial class Module
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbPolygon* ConstructPolygon(AbPolygon* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe d* GetPolygonVertex(AbPolygon* p0, d* p1, int p2);
+    public static extern unsafe AbPoint3D* GetPolygonVertex(AbPolygon* p0, AbPoint3D* p1, int p2);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyPolygon(AbPolygon* p0);
     [DllImport("Albion")]
@@ -280,30 +280,30 @@ internal partial class Module
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* AllocateArray(uint p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void SetPointLocation(AbPointEnt* p0, d* p1);
+    public static extern unsafe void SetPointLocation(AbPointEnt* p0, AbPoint3D* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void SetCircleCenter(AbCircle* p0, d* p1);
+    public static extern unsafe void SetCircleCenter(AbCircle* p0, AbPoint3D* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void SetArcCenter(AbArc* p0, d* p1);
+    public static extern unsafe void SetArcCenter(AbArc* p0, AbPoint3D* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void SetPolylineVertex(AbPolyline* p0, int p1, d* p2);
+    public static extern unsafe void SetPolylineVertex(AbPolyline* p0, int p1, AbPoint3D* p2);
     [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void AddPolylineVertex(AbPolyline* p0, d* p1);
+    public static extern unsafe void AddPolylineVertex(AbPolyline* p0, AbPoint3D* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void InsertPolylineVertex(AbPolyline* p0, int p1, d* p2);
+    public static extern unsafe void InsertPolylineVertex(AbPolyline* p0, int p1, AbPoint3D* p2);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void MovePolylineVertex(AbPolyline* p0, int p1, d* p2);
+    public static extern unsafe void MovePolylineVertex(AbPolyline* p0, int p1, AbPoint3D* p2);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void SetPolylineSegment(AbPolyline* p0, int p1, d* p2, d* p3);
+    public static extern unsafe void SetPolylineSegment(AbPolyline* p0, int p1, AbPoint3D* p2, AbPoint3D* p3);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int GetClosestPoint(AbPolyline* p0, d* p1, double* p2);
+    public static extern unsafe int GetClosestPoint(AbPolyline* p0, AbPoint3D* p1, double* p2);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int FindPolylineVertex(AbPolyline* p0, d* p1);
+    public static extern unsafe int FindPolylineVertex(AbPolyline* p0, AbPoint3D* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void SetPolygonVertex(AbPolygon* p0, int p1, d* p2);
+    public static extern unsafe void SetPolygonVertex(AbPolygon* p0, int p1, AbPoint3D* p2);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void SetTextOrigin(AbText* p0, d* p1);
+    public static extern unsafe void SetTextOrigin(AbText* p0, AbPoint3D* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe XStringA* GetTextStyleName(AbTextStyleRecord* p0);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -338,7 +338,7 @@ internal partial class Module
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbTextStyleRecord* FindTextStyleRecord(AbTextStyleTable* p0, XStringA* p1, uint p2, bool p3);
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
-    public static extern unsafe AbComGetPoint* ConstructGetPointCommand(AbComGetPoint* p0, d* p1, bool p2, sbyte* p3);
+    public static extern unsafe AbComGetPoint* ConstructGetPointCommand(AbComGetPoint* p0, AbPoint3D* p1, bool p2, sbyte* p3);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe AbName* GetNextNameAfter(AbDrawing* p0, AbName* p1, AbEntity* p2, XStringA* p3);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
@@ -387,7 +387,7 @@ internal partial class Module
     /// Converts pixel coordinates p2 and p3 into a model point written to p1.
     /// </summary>
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void PixelToModel(Albion.AbViewDescription* p0, d* p1, double p2, double p3);
+    public static extern unsafe void PixelToModel(Albion.AbViewDescription* p0, AbPoint3D* p1, double p2, double p3);
     [DllImport("Albion")]
     [MethodImpl(Native), SpecialName, SuppressUnmanagedCodeSecurity]
     public static extern unsafe Albion.AbViewDescription* ConstructViewDescription(Albion.AbViewDescription* p0);
@@ -576,17 +576,14 @@ internal partial class Module
 
     /// <summary>
     /// This writes the three components as consecutive doubles at offsets 0, 8 and 16, so the
-    /// native d must have that 24-byte layout. For example, (1, 2, 3) is stored as 1.0 at +0, 2.0
+    /// native AbPoint3D must have that 24-byte layout. For example, (1, 2, 3) is stored as 1.0 at +0, 2.0
     /// at +8 and 3.0 at +16.
     /// </summary>
-    public static unsafe d* ToNative(d* target, VecLib.Vec3 v)
+    public static unsafe AbPoint3D* ToNative(AbPoint3D* target, VecLib.Vec3 v)
     {
-        double y;
-        double z = v.z;
-        y = v.y;
         *(double*)target = v.x;
-        *(double*)((byte*)target + 8) = y;
-        *(double*)((byte*)target + 16) = z;
+        *(double*)((byte*)target + 8) = v.y;
+        *(double*)((byte*)target + 16) = v.z;
         // The target is returned so the call can be nested directly as an argument to native
         // setters.
         return target;
@@ -671,7 +668,7 @@ internal partial class Module
         return BaseExitInstance((CWinApp*)app);
     }
 
-    public static unsafe void FreeGlobalsHandle(bs* root)
+    public static unsafe void FreeGlobalsHandle(GlobalsRoot* root)
     {
         // After Free the handle value is invalid. Zeroing the slot keeps GetGlobals and a second
         // free from using it, since FromIntPtr on zero throws instead of reaching a freed handle.
@@ -713,15 +710,15 @@ internal partial class Module
     [SpecialName]
     public static unsafe XStringW* CopyString(XStringW* target, XStringW* source)
     {
-        // The three words of the target are zeroed before copying, so xv starts from an empty
-        // string and never frees whatever happened to be in uninitialised memory.
+        // The three words of the target are zeroed before copying, so CopyStringData starts from
+        // an empty string and never frees whatever happened to be in uninitialised memory.
         int* fields = (int*)target;
         fields[0] = 0;
         fields[1] = 0;
         fields[2] = 0;
         // The target must have room for at least three 32-bit fields, because all three are
         // cleared above.
-        xv((aa*)target, (aa*)source);
+        CopyStringData((aa*)target, (aa*)source);
         return target;
     }
 
@@ -844,7 +841,7 @@ internal partial class Module
         return null;
     }
 
-    public static unsafe Welvavio.Globals GetGlobals(bs* root)
+    public static unsafe Welvavio.Globals GetGlobals(GlobalsRoot* root)
     {
         // This throws if the slot was zeroed by FreeGlobalsHandle, or was never filled. The cast
         // throws InvalidCastException if the target is not an Welvavio.Globals. The result is null
@@ -865,42 +862,42 @@ internal partial class Module
         // Every command callback reads the GCHandle stored at byte offset 108 of the wrapper. That
         // offset must match the native wrapper layout, and the slot must stay live until
         // FreeCommandHandle zeroes it.
-        GetCommand((br*)((byte*)wrapper + 108)).Do();
+        GetCommand((CommandRoot*)((byte*)wrapper + 108)).Do();
     }
 
     public static unsafe void CommandMouseEnter(Welvavio.Commands.CommandWrapper* wrapper)
     {
-        GetCommand((br*)((byte*)wrapper + 108)).OnMouseEnter();
+        GetCommand((CommandRoot*)((byte*)wrapper + 108)).OnMouseEnter();
     }
 
     public static unsafe void CommandMouseLeave(Welvavio.Commands.CommandWrapper* wrapper)
     {
-        GetCommand((br*)((byte*)wrapper + 108)).OnMouseLeave();
+        GetCommand((CommandRoot*)((byte*)wrapper + 108)).OnMouseLeave();
     }
 
     public static unsafe void CommandLoseFocus(Welvavio.Commands.CommandWrapper* wrapper)
     {
-        GetCommand((br*)((byte*)wrapper + 108)).OnLoseFocus();
+        GetCommand((CommandRoot*)((byte*)wrapper + 108)).OnLoseFocus();
     }
 
     public static unsafe void CommandGetFocus(Welvavio.Commands.CommandWrapper* wrapper)
     {
-        GetCommand((br*)((byte*)wrapper + 108)).OnGetFocus();
+        GetCommand((CommandRoot*)((byte*)wrapper + 108)).OnGetFocus();
     }
 
     public static unsafe void CommandFinish(Welvavio.Commands.CommandWrapper* wrapper, [MarshalAs(UnmanagedType.U1)] bool isdefaulted)
     {
         // The isdefaulted flag is not passed on, so Finish runs the same way whatever the caller
         // reports.
-        GetCommand((br*)((byte*)wrapper + 108)).Finish();
+        GetCommand((CommandRoot*)((byte*)wrapper + 108)).Finish();
     }
 
     public static unsafe void CommandCancel(Welvavio.Commands.CommandWrapper* wrapper)
     {
-        GetCommand((br*)((byte*)wrapper + 108)).Cancel();
+        GetCommand((CommandRoot*)((byte*)wrapper + 108)).Cancel();
     }
 
-    public static unsafe void FreeCommandHandle(br* root)
+    public static unsafe void FreeCommandHandle(CommandRoot* root)
     {
         // This pairs with GetCommand. Once the slot is zeroed, any further command callback on
         // this wrapper throws instead of reaching a freed handle.
@@ -914,7 +911,7 @@ internal partial class Module
     /// null target makes the callers above throw NullReferenceException when they invoke the event
     /// method.
     /// </summary>
-    public static unsafe Welvavio.Commands.Command GetCommand(br* root)
+    public static unsafe Welvavio.Commands.Command GetCommand(CommandRoot* root)
     {
         GCHandle handle = GCHandle.FromIntPtr(new System.IntPtr(*(int*)root));
         return (Welvavio.Commands.Command)handle.Target;

@@ -8,7 +8,7 @@ internal partial class Module
     /// Copies the source string into a target that CopyString zeroed; the copy gets its own
     /// buffer from the engine, so ReleaseString on either leaves the other intact.
     /// </summary>
-    public static unsafe void xv(aa* target, aa* source)
+    public static unsafe void CopyStringData(aa* target, aa* source)
     {
         int* to = (int*)target;
         int* from = (int*)source;

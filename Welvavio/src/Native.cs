@@ -22,13 +22,13 @@ public struct XStringW { public int Buffer, Length, Capacity; }
 public struct aa { }
 public struct ak { }
 public struct bq { }
-public struct br { }
-public struct bs { }
+public struct CommandRoot { }
+public struct GlobalsRoot { }
 public struct dt { }
 public struct i { }
 public struct u { }
 
-public struct d { public double x, y, z; }
+public struct AbPoint3D { public double x, y, z; }
 public struct AbColor { public short Index; public uint RgbaValue; }
 public struct AbLineType { public short Value; }
 public struct AbLineWidth { public float Value; }
@@ -44,15 +44,15 @@ public struct AbPlugin { }
 public struct AbEntity { public int Kind; public AbColor Color; }
 public struct AbLineEntity { public AbEntity Entity; public AbLineType LineType; public AbLineWidth LineWidth; }
 public struct AbFilledEntity { public AbLineEntity Line; }
-public struct AbPointEnt { public AbEntity Entity; public d Location; }
-public struct AbLine { public AbLineEntity Line; public d P1, P2; }
-public struct AbCircle { public AbFilledEntity Filled; public d Center; public double Radius; }
-public struct AbArc { public AbLineEntity Line; public d Center; public double Radius; public float StartAngle, EndAngle; }
-public unsafe struct AbPolyline { public AbLineEntity Line; public int Closed, Count; public d* Points; }
-public unsafe struct AbPolygon { public AbFilledEntity Filled; public int Count; public d* Points; }
+public struct AbPointEnt { public AbEntity Entity; public AbPoint3D Location; }
+public struct AbLine { public AbLineEntity Line; public AbPoint3D P1, P2; }
+public struct AbCircle { public AbFilledEntity Filled; public AbPoint3D Center; public double Radius; }
+public struct AbArc { public AbLineEntity Line; public AbPoint3D Center; public double Radius; public float StartAngle, EndAngle; }
+public unsafe struct AbPolyline { public AbLineEntity Line; public int Closed, Count; public AbPoint3D* Points; }
+public unsafe struct AbPolygon { public AbFilledEntity Filled; public int Count; public AbPoint3D* Points; }
 public unsafe struct AbHatch { public AbFilledEntity Filled; public AbDrawing* Drawing; }
 public struct AbArrow { public AbPolyline Polyline; }
-public struct AbText { public AbEntity Entity; public d Origin; public double Height; public float Angle, Scale; public int MultiLine, GeometryValid; }
+public struct AbText { public AbEntity Entity; public AbPoint3D Origin; public double Height; public float Angle, Scale; public int MultiLine, GeometryValid; }
 
 public struct AbTableRecord { public int TableIndex; }
 public struct AbLayer { public AbTableRecord Record; }
@@ -70,7 +70,7 @@ public struct AbEntityNameCache { }
 public struct AbCommandProcessor { }
 
 public unsafe struct AbCommand { public AbDrawing* PredecessorDrawing; public int FinishRequested, ExplicitInputRequired; public void* PredecessorCommand; public int Cancelled, Kind; }
-public unsafe struct AbComGetPoint { public AbCommand Command; public d PtWorld; public sbyte* Prompt; }
+public unsafe struct AbComGetPoint { public AbCommand Command; public AbPoint3D PtWorld; public sbyte* Prompt; }
 public unsafe struct AbCmdContext { public AbDrawing* Drawing; public sbyte* CommandLine; }
 public struct IAbCommandTarget { public int VTable; }
 public unsafe struct AbComDesc { public IAbCommandTarget* Target; public XStringA Name; public uint Flags, Mode; }
@@ -113,7 +113,7 @@ namespace Albion
 	public struct IAbControlManager { }
 	// What a render looks at: the model point at the centre, the model size across the shorter
 	// side, and the view's rotation in radians.
-	public struct AbViewDescription { public d Center; public double Size, Angle; }
+	public struct AbViewDescription { public AbPoint3D Center; public double Size, Angle; }
 }
 
 namespace Albion.Render

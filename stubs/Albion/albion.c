@@ -126,7 +126,7 @@ static int list_remove(PtrList *list, void *item)
 
 /* ---- Value types ---- */
 
-typedef struct { double x, y, z; } d;
+typedef struct { double x, y, z; } AbPoint3D;
 typedef struct { short Index; unsigned int RgbaValue; } AbColor;
 typedef struct { short Value; } AbLineType;
 typedef struct { float Value; } AbLineWidth;
@@ -233,15 +233,15 @@ typedef struct AbDrawing AbDrawing;
 typedef struct { int Kind; AbColor Color; } AbEntity;
 typedef struct { AbEntity Entity; AbLineType LineType; AbLineWidth LineWidth; } AbLineEntity;
 typedef struct { AbLineEntity Line; } AbFilledEntity;
-typedef struct { AbEntity Entity; d Location; } AbPointEnt;
-typedef struct { AbLineEntity Line; d P1, P2; } AbLine;
-typedef struct { AbFilledEntity Filled; d Center; double Radius; } AbCircle;
-typedef struct { AbLineEntity Line; d Center; double Radius; float StartAngle, EndAngle; } AbArc;
-typedef struct { AbLineEntity Line; int Closed, Count; d *Points; } AbPolyline;
-typedef struct { AbFilledEntity Filled; int Count; d *Points; } AbPolygon;
+typedef struct { AbEntity Entity; AbPoint3D Location; } AbPointEnt;
+typedef struct { AbLineEntity Line; AbPoint3D P1, P2; } AbLine;
+typedef struct { AbFilledEntity Filled; AbPoint3D Center; double Radius; } AbCircle;
+typedef struct { AbLineEntity Line; AbPoint3D Center; double Radius; float StartAngle, EndAngle; } AbArc;
+typedef struct { AbLineEntity Line; int Closed, Count; AbPoint3D *Points; } AbPolyline;
+typedef struct { AbFilledEntity Filled; int Count; AbPoint3D *Points; } AbPolygon;
 typedef struct { AbFilledEntity Filled; AbDrawing *Drawing; } AbHatch;
 typedef struct { AbPolyline Polyline; } AbArrow;
-typedef struct { AbEntity Entity; d Origin; double Height; float Angle, Scale; int MultiLine, GeometryValid; } AbText;
+typedef struct { AbEntity Entity; AbPoint3D Origin; double Height; float Angle, Scale; int MultiLine, GeometryValid; } AbText;
 
 /* New entities start empty, coloured by layer; line entities continuous and thin. */
 static void *construct_entity(void *ent, size_t size, int kind)
@@ -289,11 +289,11 @@ unsigned char IsPolylineClosed(AbPolyline *poly) { return (unsigned char)poly->C
 void SetPolylineClosed(AbPolyline *poly, int closed) { poly->Closed = closed != 0; }
 
 /* The points live in one arena buffer, grown by one for each vertex added. */
-void AddPolylineVertex(AbPolyline *poly, d *pt)
+void AddPolylineVertex(AbPolyline *poly, AbPoint3D *pt)
 {
-	d *points = arena_alloc((poly->Count + 1) * sizeof(d));
+	AbPoint3D *points = arena_alloc((poly->Count + 1) * sizeof(AbPoint3D));
 	if (poly->Count)
-		memcpy(points, poly->Points, poly->Count * sizeof(d));
+		memcpy(points, poly->Points, poly->Count * sizeof(AbPoint3D));
 	points[poly->Count++] = *pt;
 	arena_free(poly->Points);
 	poly->Points = points;
@@ -304,14 +304,14 @@ void DeletePolylinePoints(AbPolyline *poly, int start, int end)
 {
 	if (start < 0 || end >= poly->Count || start > end)
 		return;
-	memmove(poly->Points + start, poly->Points + end + 1, (poly->Count - end - 1) * sizeof(d));
+	memmove(poly->Points + start, poly->Points + end + 1, (poly->Count - end - 1) * sizeof(AbPoint3D));
 	poly->Count -= end - start + 1;
 }
 
 void ReversePolyline(AbPolyline *poly)
 {
 	for (int a = 0, b = poly->Count - 1; a < b; a++, b--) {
-		d pt = poly->Points[a];
+		AbPoint3D pt = poly->Points[a];
 		poly->Points[a] = poly->Points[b];
 		poly->Points[b] = pt;
 	}
@@ -392,7 +392,7 @@ typedef struct AbCommand {
 
 enum { COMMAND_MANAGED = 1, COMMAND_GETPOINT };
 
-typedef struct { AbCommand Command; d PtWorld; char *Prompt; } AbComGetPoint;
+typedef struct { AbCommand Command; AbPoint3D PtWorld; char *Prompt; } AbComGetPoint;
 
 /* The processor's commands, the innermost running one last. */
 typedef struct { AbDrawing *Drawing; PtrList Commands; void *Viewport; } AbCommandProcessor;
@@ -763,7 +763,7 @@ void DestroyControl(AbControl *control)
 /* ---- Rendering: the drawing's lines in their colours, on black, into an RGBA bitmap. ---- */
 
 typedef struct { AbDrawing *Drawing; } AbSpecialRender;
-typedef struct { d Center; double Size, Angle; } AbViewDescription;
+typedef struct { AbPoint3D Center; double Size, Angle; } AbViewDescription;
 typedef struct { int x1, y1, x2, y2; } Rect2I;
 typedef struct { int Width, Height; unsigned int Pixels[]; } Bitmap;
 typedef struct { unsigned int Data1; unsigned short Data2, Data3; unsigned long long Data4; } GUID;
@@ -799,7 +799,7 @@ static void plot(Bitmap *bmp, Rect2I clip, int x, int y, unsigned int colour)
 }
 
 /* The view's centre sits mid-bitmap, y up, Size model units across the shorter side. */
-static void to_pixel(AbViewDescription *view, Bitmap *bmp, d *p, double *px, double *py)
+static void to_pixel(AbViewDescription *view, Bitmap *bmp, AbPoint3D *p, double *px, double *py)
 {
 	double scale = (bmp->Width < bmp->Height ? bmp->Width : bmp->Height) / view->Size;
 	double dx = p->x - view->Center.x, dy = p->y - view->Center.y;

@@ -102,9 +102,7 @@ namespace Welvavio.Database
 				}
 				case FieldType.Date:
 				{
-					DateTime ret;
-					ret = ConvertDate();
-					return ret;
+					return ConvertDate();
 				}
 				case FieldType.Guid:
 				{
@@ -112,9 +110,7 @@ namespace Welvavio.Database
 				}
 				case FieldType.Time:
 				{
-					DateTime ret2;
-					ret2 = ConvertDate();
-					return ret2;
+					return ConvertDate();
 				}
 			}
 			return null;
@@ -141,21 +137,16 @@ namespace Welvavio.Database
 				}
 				case FieldType.Int32:
 				{
-					// Date and Time compare their raw 64-bit bits, not converted dates.
 					return a.vInt32 == b.vInt32 ? 1 : 0;
 				}
 				case FieldType.Int64:
 				{
-					int ret3;
-					ret3 = a.vInt64 == b.vInt64 ? 1 : 0;
-					return ret3;
+					return a.vInt64 == b.vInt64 ? 1 : 0;
 				}
 				case FieldType.Double:
 				{
-					int ret5;
 					// Follows IEEE rules, so NaN never equals NaN while its hash still matches.
-					ret5 = a.vDouble == b.vDouble ? 1 : 0;
-					return ret5;
+					return a.vDouble == b.vDouble ? 1 : 0;
 				}
 				case FieldType.String:
 				{
@@ -163,9 +154,8 @@ namespace Welvavio.Database
 				}
 				case FieldType.Date:
 				{
-					int ret6;
-					ret6 = a.vInt64 == b.vInt64 ? 1 : 0;
-					return ret6;
+					// Date and Time compare their raw 64-bit bits, not converted dates.
+					return a.vInt64 == b.vInt64 ? 1 : 0;
 				}
 				case FieldType.Guid:
 				{
@@ -173,9 +163,7 @@ namespace Welvavio.Database
 				}
 				case FieldType.Time:
 				{
-					int ret8;
-					ret8 = a.vInt64 == b.vInt64 ? 1 : 0;
-					return ret8;
+					return a.vInt64 == b.vInt64 ? 1 : 0;
 				}
 			}
 			return 0;
@@ -183,9 +171,8 @@ namespace Welvavio.Database
 		
 		public static int operator !=(Attribute a, Attribute b)
 		{
-			Attribute other = b;
 			// Inverts ==, so 1 becomes 0 and 0 becomes 1.
-			return (a == other) == 0 ? 1 : 0;
+			return (a == b) == 0 ? 1 : 0;
 		}
 		
 		/// <summary>
@@ -225,9 +212,7 @@ namespace Welvavio.Database
 		
 		public static implicit operator DateTime(Attribute a)
 		{
-			DateTime ret;
-			ret = a.ConvertDate();
-			return ret;
+			return a.ConvertDate();
 		}
 		
 		/// <summary>

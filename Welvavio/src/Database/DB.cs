@@ -29,8 +29,7 @@ namespace Welvavio.Database
 		/// </summary>
 		public static unsafe DB FromNative(void* db)
 		{
-			AbDB* native = (AbDB*)db;
-			return new DB(native);
+			return new DB((AbDB*)db);
 		}
 	}
 }

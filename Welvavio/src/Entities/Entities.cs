@@ -35,8 +35,8 @@ namespace Welvavio.Entities
 		/// <summary>
 		/// Returns a copy, so changing the returned value does not affect the entity.
 		/// </summary>
-		public unsafe LineType LineType { get { LineType lt = new LineType(EntityLT()->LineType); return lt; } set { Module.ToNative(&EntityLT()->LineType, value); } }
-		public unsafe LineWidth LineWidth { get { LineWidth lt = new LineWidth(EntityLT()->LineWidth); return lt; } set { Module.ToNative(&EntityLT()->LineWidth, value); } }
+		public unsafe LineType LineType { get { return new LineType(EntityLT()->LineType); } set { Module.ToNative(&EntityLT()->LineType, value); } }
+		public unsafe LineWidth LineWidth { get { return new LineWidth(EntityLT()->LineWidth); } set { Module.ToNative(&EntityLT()->LineWidth, value); } }
 	}
 	public class FilledEntity : LineEntity
 	{
