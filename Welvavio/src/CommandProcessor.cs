@@ -1,9 +1,6 @@
 using VecLib;
 using Welvavio.Commands;
-using Microsoft.VisualC;
-using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace Welvavio
@@ -11,7 +8,7 @@ namespace Welvavio
 	/// <summary>
 	/// Thin wrapper over the command processor embedded in a native drawing.
 	/// </summary>
-	public class CommandProcessor
+	public partial class CommandProcessor
 	{
 		internal unsafe AbCommandProcessor* Native;
 		
@@ -31,28 +28,6 @@ namespace Welvavio
 		public Welvavio.Drawing get_Drawing()
 		{
 			return Drawing;
-		}
-		
-		/// <summary>
-		/// Runs the command as the engine runs its own: wrapped in a native command that holds it
-		/// through the GCHandle at offset 108, as the processor's current command.
-		/// </summary>
-		public unsafe void DoCommand(Command com)
-		{
-			com.Drawing = Drawing;
-			CommandWrapper* wrapper = (CommandWrapper*)Module.ConstructCommand((AbCommand*)Module.@new((uint)sizeof(CommandWrapper)), NativeDrawing);
-			*(int*)((byte*)wrapper + 108) = GCHandle.ToIntPtr(GCHandle.Alloc(com)).ToInt32();
-			Module.AddCancelingCommand(Native, (AbCommand*)wrapper);
-			try
-			{
-				Module.CommandDo(wrapper);
-			}
-			finally
-			{
-				Module.FreeCommandHandle((CommandRoot*)((byte*)wrapper + 108));
-				Module.DestroyCommand((AbCommand*)wrapper);
-				Module.delete(wrapper);
-			}
 		}
 	}
 }

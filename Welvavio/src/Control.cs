@@ -1,8 +1,6 @@
 using VecLib;
-using Microsoft.VisualC;
 using System.ComponentModel;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 

@@ -1,9 +1,7 @@
 using VecLib;
 using Welvavio.Entities;
 using Welvavio.Tables;
-using Microsoft.VisualC;
 using System;
-using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 

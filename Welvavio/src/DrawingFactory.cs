@@ -1,9 +1,7 @@
 using VecLib;
-using Microsoft.VisualC;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 

@@ -1,10 +1,8 @@
 using VecLib;
 using Welvavio.Entities;
-using Microsoft.VisualC;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 

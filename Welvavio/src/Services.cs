@@ -1,6 +1,4 @@
 using VecLib;
-using Microsoft.VisualC;
-using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 

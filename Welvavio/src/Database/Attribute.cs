@@ -1,7 +1,6 @@
 using VecLib;
 using Microsoft.VisualC;
 using System;
-using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;

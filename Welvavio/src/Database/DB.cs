@@ -1,7 +1,5 @@
 using VecLib;
 using Albion.Database;
-using Microsoft.VisualC;
-using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 

@@ -1,6 +1,5 @@
 using VecLib;
 using Microsoft.VisualC;
-using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
