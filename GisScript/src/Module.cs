@@ -63,9 +63,6 @@ internal unsafe partial class Module
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void free(void* block);
 
-    /// <summary>
-    /// Engine functions the managed code needs beyond the ones above.
-    /// </summary>
     [DllImport("Albion")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void nj(GisScript.ScriptGlobals* globals);

@@ -11,8 +11,6 @@ internal partial class Module
     /// </summary>
     private const MethodImplOptions Native = MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig;
 
-    // Functions:
-
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe AFX_MSGMAP* GetThisMessageMap();
     /// <summary>
@@ -506,9 +504,6 @@ internal partial class Module
     public static extern unsafe AbSelection* ConstructSelection(AbSelection* p0, AbDrawing* p1);
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroySelection(AbSelection* p0);
-    /// <summary>
-    /// Engine functions the managed code needs beyond the ones above.
-    /// </summary>
     [DllImport("Albion")]
     [MethodImpl(Native), SuppressUnmanagedCodeSecurity]
     public static extern void __crt_dll_terminate();

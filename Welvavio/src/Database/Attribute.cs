@@ -59,7 +59,7 @@ namespace Welvavio.Database
 		public string vString;
 		
 		/// <summary>
-		/// : this() zeroes all fields first, so the upper bytes are 0 and vString is null.
+		/// this() zeroes all fields first, so the upper bytes are 0 and vString is null.
 		/// </summary>
 		public Attribute(int v)
 			: this()
